@@ -1,0 +1,54 @@
+using System;
+using Torrimex.Obdatra.Common.UnitConversion.Constants;
+using Torrimex.Obdatra.ChannelManager.ChannelConfig;
+using Torrimex.Obdatra.UDPChannelDataListener;
+using Torrimex.Toolkit.ExceptionManagement;
+
+namespace Torrimex.Obdatra.ChannelManager.Channel
+{
+    internal class UDPUTCInputChannel : UDPInputChannel
+    {
+        private const long TICKSCEILING = 4611686018427387904;
+        private string _myStateVariableName = "UTC";
+
+
+        internal UDPUTCInputChannel(string channelID,string channelName,string measurementType,string stateVarialbeName)
+            : base(channelID,channelName, measurementType, stateVarialbeName)
+        {
+            _myStateVariableName = stateVarialbeName;
+        }
+
+        [System.Reflection.Obfuscation(Feature = "renaming")]
+        protected override void OnUDPStateVariableChanged(object sender, UDPStateVariableData args)
+        {
+            if(args.UDPStateVariableName == _myStateVariableName)
+            {
+                if (args.UDPStateVariableState == UDPStateVariableState.VALID)
+                {
+                    SetChannelAvailability(true);
+                }
+                else
+                {
+                    SetChannelAvailability(false);
+                    return;
+                }
+
+
+                double val;
+                if (double.TryParse(args.UDPStateVariableValue, out val))
+                {
+                    long Tempticks = (Convert.ToInt64(val) *10000000) + Conversion.UTCTimeDatum.Ticks;                    
+                    if(Tempticks > TICKSCEILING)
+                    {
+                        return;
+                    }
+                    
+                    DateTime UTCTime = Conversion.UTCTimeDatum.AddSeconds(val);
+                    SetCurrentValue(UTCTime);
+                }
+
+            }
+        }
+
+    }
+}

@@ -1,0 +1,73 @@
+using System;
+using Torrimex.Obdatra.ChannelManager.ChannelConfig;
+using Torrimex.Obdatra.SimNetInterface;
+
+namespace Torrimex.Obdatra.ChannelManager.Channel
+{
+    /// <summary>
+    /// An input channel for NMEA2000 systems to retrieve local time.
+    /// </summary>
+    public class Nmea2000LocalTimeInputChannel : Nmea2000InputChannel
+    {
+        private DateTime _defaultDate = new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc);
+        private SimVarNum _simVarUtcDate;
+        private EventHandler _stuffChanged;
+
+        internal Nmea2000LocalTimeInputChannel(IChannelData channelData, double preScale)
+            : base(channelData, SimNetVariables.varUtcTime, preScale)
+        {
+            _simVarUtcDate = SimNetVariables.varUtcDate;
+            _simVarUtcDate.ValueChanged += (_stuffChanged = new EventHandler(StuffChanged));
+            _simVarUtcDate.ScaleChanged += _stuffChanged;
+            _simVarUtcDate.ValidChanged += _stuffChanged;
+
+            CheckData();
+        }
+
+        protected override void OnVariableValueChanged(object sender, SimVarNum simVarNum)
+        {
+            CheckData();
+        }
+
+        protected override void Dispose(bool disposing)
+        {
+            lock (this)
+            {
+                if (!_IsDisposed)
+                {
+                    if (disposing)
+                    {
+                        // Unregister from the SimVar
+                        _simVarUtcDate.ValueChanged -= _stuffChanged;
+                        _simVarUtcDate.ScaleChanged -= _stuffChanged;
+                        _simVarUtcDate.ValidChanged -= _stuffChanged;
+                    }
+                }
+
+                // Let base class do any other work
+                base.Dispose(disposing);
+            }
+        }
+
+        private void CheckData()
+        {
+            if ((SimNetVariables.varUtcTime.Valid) && (SimNetVariables.varUtcDate.Valid))
+            {
+                DateTime newDate = _defaultDate.AddDays(SimNetVariables.varUtcDate.Value * Prescale);
+                newDate = newDate.AddSeconds(SimNetVariables.varUtcTime.Value * Prescale);
+                SetCurrentValue(newDate);
+                SetChannelAvailability(true);
+            }
+            else
+            {
+                SetCurrentValue(null);
+                SetChannelAvailability(false);
+            }
+        }
+
+        private void StuffChanged(object sender, EventArgs e)
+        {
+            CheckData();
+        }
+    }
+}

@@ -1,0 +1,54 @@
+using System;
+using System.Reflection;
+using Torrimex.Obdatra.ChannelManager.Channel;
+using Torrimex.Obdatra.UDPChannelDataListener;
+
+namespace Torrimex.Obdatra.ChannelManager.Channel
+{
+    /// <summary>
+    /// This user channel recieves depth measurements from the DepthSounder Module.
+    /// </summary>
+    internal class UDPDepthInputChannelFromSounder : UDPInputChannel
+    {
+        private string _DepthStateVariableName = "DepthBelowTransducer";
+
+        internal UDPDepthInputChannelFromSounder(string channelID, string channelName, string measurementType)
+            : base(channelID, channelName, measurementType, string.Empty)
+        {
+            UDPChannelSounderDataListenerFacade.Subscribe(this, this._DepthStateVariableName);
+        }
+
+        protected override void OnHookUpDataSourceEvents()
+        {
+            base.OnHookUpDataSourceEvents();
+
+        }
+
+        protected override void OnUnHookDataSourceEvents()
+        {
+            base.OnUnHookDataSourceEvents();
+        }
+
+        [Obfuscation(Feature = "renaming")]
+        protected override void OnUDPStateVariableChanged(object sender, UDPStateVariableData args)
+        {
+            if (args.UDPStateVariableName == _DepthStateVariableName)
+            {
+                if (args.UDPStateVariableState == UDPStateVariableState.Good)
+                {
+                    SetChannelAvailability(true);
+                }
+                else
+                {
+                    SetCurrentValue(null);
+                    SetChannelAvailability(false);
+                    return;
+                }
+                double retval = Convert.ToDouble(args.UDPStateVariableValue) / 100;
+
+                SetCurrentValue(retval);
+
+            }
+        }
+    }
+}
