@@ -9,6 +9,8 @@ namespace Torrimex.Obdatra.ChannelManager.Channel.ArithmeticCalculation
         Addition,
         Subtraction,
         Multiplication,
-        Division
+        Division,
+        Sum = Addition,
+        Subtract = Subtraction
     };
 }

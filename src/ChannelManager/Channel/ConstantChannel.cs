@@ -1,6 +1,5 @@
 using Torrimex.Obdatra.ChannelManager.Channel;
 using Torrimex.Obdatra.ChannelManager.ChannelConfig;
-using Torrimex.Obdatra.SimNetInterface.TraceListener;
 using Torrimex.Toolkit.LanguageTranslation;
 using Torrimex.Toolkit.ExceptionManagement;
 using Torrimex.Obdatra.Common.UnitConversion;

@@ -1,11 +1,9 @@
 using System;
 using System.Collections;
 using System.Diagnostics.CodeAnalysis;
-using Torrimex.Obdatra.Common.Logging;
 using Torrimex.Obdatra.ChannelManager.ChannelConfig;
 using Torrimex.Obdatra.EventMediatorInterface;
 using Torrimex.Obdatra.EventMediatorPublishableEvents;
-using Torrimex.Obdatra.SimNetInterface.TraceListener;
 using Torrimex.Toolkit.LanguageTranslation;
 using Torrimex.Toolkit.ExceptionManagement;
 using Torrimex.Obdatra.Common.UnitConversion;

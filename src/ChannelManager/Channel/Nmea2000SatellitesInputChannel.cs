@@ -2,7 +2,6 @@ using System;
 using System.Diagnostics.CodeAnalysis;
 using Torrimex.Obdatra.ChannelManager.ChannelConfig;
 using Torrimex.Obdatra.EventMediatorPublishableEvents;
-using Torrimex.Obdatra.SimNetInterface.TraceListener;
 using Torrimex.Toolkit.LanguageTranslation;
 using Torrimex.Toolkit.ExceptionManagement;
 using Torrimex.Obdatra.Common.UnitConversion;

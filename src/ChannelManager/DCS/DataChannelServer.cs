@@ -4,7 +4,6 @@ using System.Security.Permissions;
 using Torrimex.Obdatra.ChannelManager.Channel;
 using Torrimex.Toolkit.ExceptionManagement;
 using System.Collections.Specialized;
-using Torrimex.Obdatra.SimNetInterface.TraceListener;
 using System;
 
 namespace Torrimex.Obdatra.ChannelManager.DCS

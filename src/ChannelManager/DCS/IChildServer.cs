@@ -1,6 +1,5 @@
 using System.Net;
 using System.Net.Sockets;
-using Torrimex.Obdatra.Common.UDPChildServer;
 using Torrimex.Toolkit.ExceptionManagement;
 
 namespace Torrimex.Obdatra.ChannelManager.DCS

@@ -412,7 +412,7 @@ namespace Torrimex.Obdatra.ChannelManager.Channel.ArithmeticCalculation
                     allChildrenAvailable = false;
                 }
                 //check for if it is a bearing channel.
-                if (chan.MeasurementType == MeasurementType.EBearing.ToString())
+                if (chan.MeasurementType == "Bearing")
                 {
                     IsBearingChannel = true;
                 }

@@ -132,7 +132,7 @@ namespace Torrimex.Obdatra.ChannelManager.Channel
             {
                 double dblValue = SimVarNum.Value * Prescale;
                 //for relative bearings with bearing mode type is EMagnetic, apply magnetic variation.
-                if (ChannelFacade.BearingModeType == BearingMode.EMagnetic && SimNetVariables.varMagVar.Valid)
+                if (ChannelFacade.BearingModeType == BearingMode.Magnetic && SimNetVariables.varMagVar.Valid)
                 {
                     dblValue -= (SimNetVariables.varMagVar.Value * Prescale);
                 }

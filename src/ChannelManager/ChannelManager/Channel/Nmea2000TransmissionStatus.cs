@@ -18,7 +18,7 @@ namespace Torrimex.Obdatra.ChannelManager.Channel
             {
                 if(IsAvailable)
                 {
-                    TransmissionStatusEnum transmissionStatus = (TransmissionStatusEnum)CurrentValue;
+                    TransmissionStatusEnum transmissionStatus = (TransmissionStatusEnum)System.Convert.ToInt32(CurrentValue);
                     return transmissionStatus.ToString("G");
                 }
 

@@ -9,8 +9,6 @@ using Torrimex.Toolkit.ExceptionManagement;
 using Torrimex.Obdatra.Common.UnitConversion;
 using Torrimex.Toolkit.LanguageTranslation;
 using Torrimex.Obdatra.Logging;
-using VoyageInterface;
-using EventMediatorInterface;
 using Torrimex.Obdatra.Geo;
 
 #endregion

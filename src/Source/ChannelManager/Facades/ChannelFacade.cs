@@ -10,7 +10,6 @@ using System.Threading;
 using ComponentModel = System.ComponentModel;
 using GlobalProperties = Torrimex.Obdatra.SetupProperties.GlobalProperties;
 using ExceptionManager = Torrimex.Toolkit.ExceptionManagement.ExceptionManager;
-using IChannelStatus = Torrimex.Obdatra.ChannelManager.ChannelConfig.IChannelStatus;
 using TraceLogFilter = Torrimex.Obdatra.Logging.TraceLogFilter;
 using TraceLoggingFilters = Torrimex.Obdatra.TraceLoggingFilters.TraceLogFilters;
 using ChannelChangedEventArgs = Torrimex.Obdatra.EventMediatorPublishableEvents.ChannelChangedEventArgs;
@@ -491,13 +490,13 @@ namespace Torrimex.Obdatra.ChannelManager.Channel
 						switch( this._SourceChannels[i].ChannelID )
 						{
 							case ChannelNames.MagneticVariationManual:
-								if( _VariationSource != Common.VariationSource.CalculatedFromMapData )
+								if( _VariationSource != Common.VariationSource.Manual )
 									continue;
 
 								break;
 
 							case ChannelNames.MagneticVariationAutomatic:
-								if( _VariationSource != Common.VariationSource.VariationAtSelectedOrVesselPosition )
+								if( _VariationSource != Common.VariationSource.Automatic )
 									continue;
 
 								break;

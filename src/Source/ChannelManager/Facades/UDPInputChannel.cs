@@ -1,6 +1,5 @@
 using GlobalProperties = Torrimex.Obdatra.SetupProperties.GlobalProperties;
 using System;
-using TraceUtils = Torrimex.Toolkit.Utilities.TraceUtils;
 using UDPChannelDataListenerFacade = Torrimex.Obdatra.UDPChannelDataListener.UDPChannelDataListenerFacade;
 using UDPStateDataEventHandler = Torrimex.Obdatra.UDPChannelDataListener.UDPStateDataEventHandler;
 using UDPStateVariableData = Torrimex.Obdatra.UDPChannelDataListener.UDPStateVariableData;
@@ -80,7 +79,7 @@ namespace Torrimex.Obdatra.ChannelManager.Channel
 		}
 		#endregion UDP State Data Event Handlers
 
-		public static TraceLogFilter TraceLogFilter = TraceLoggingFilters.UDPInputChannel;
+		public static TraceLogFilter TraceLogFilter = TraceLoggingFilters.TraceLogFilters.UDPInputChannel;
 	}
 
 	// Class UDPWaterTemperatureInputChannel keeps the Water Temperature State Variable

@@ -23,7 +23,6 @@ namespace Torrimex.Obdatra.ChannelManager
     using Torrimex.Obdatra.EventMediatorPublishableEvents;
     using Torrimex.Obdatra.Geo;
     using Torrimex.Obdatra.Logging;
-    using Torrimex.Obdatra.ServerStatusTracking;
     using Torrimex.Obdatra.SetupProperties;
     using Torrimex.Obdatra.SimNetInterface;
     using Torrimex.Obdatra.SingletonManagement;

@@ -1,0 +1,21 @@
+namespace Torrimex.Obdatra.VoyageControl
+{
+    /// <summary>
+    /// Quality of the GPS fix
+    /// </summary>
+    public enum GPSQuality
+    {
+        NotSet = -1,
+        NoFix,
+        Acquiring,
+        Valid,
+        Auto,
+        DGPS,
+        ESTIMATED,
+        MANUAL,
+        SIMULATE,
+        Error,
+        Fix_Not_Available = NoFix,
+        INVALID = NotSet
+    }
+}

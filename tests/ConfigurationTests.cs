@@ -1,0 +1,73 @@
+using System.Collections.Generic;
+using System.Linq;
+using System.Text.RegularExpressions;
+using Torrimex.Obdatra.ClientChannels;
+using Xunit;
+using static Torrimex.Obdatra.ChannelManager.Tests.Helpers;
+
+namespace Torrimex.Obdatra.ChannelManager.Tests
+{
+    public class ConfigurationTests
+    {
+        [Fact]
+        public void ClientChannelsCopyEveryUserChannel()
+        {
+            List<IClientChannel> channels = Manager.GetClonedClientChannels().ToList();
+
+            Assert.Equal(324, channels.Count);
+            Assert.All(channels, channel => Assert.NotEqual(string.Empty, channel.Group));
+            IClientChannel depth = channels.Single(channel => channel.ChannelID == "Depth+Transducer");
+            Assert.Equal("DBT", depth.DisplayTitle);
+            Assert.Equal(Text("Depth+Transducer"), depth.TextValue);
+            Assert.False(depth.HasMultyInstances);
+            IClientChannel engineSpeed = channels.Single(channel => channel.ChannelID == "Engine.Speed2");
+            Assert.True(engineSpeed.HasMultyInstances);
+            Assert.Equal(2, engineSpeed.InstanceID);
+        }
+
+        [Fact]
+        public void GroupOfAUserChannelIsThatOfItsSystemSource()
+        {
+            Dictionary<string, string> groups = Manager.GetClonedClientChannels().ToDictionary(channel => channel.ChannelID, channel => channel.Group);
+
+            Assert.Equal("Depth", groups["Depth+Keel"]);
+            Assert.Equal("Mag", groups["Mag.Variation"]);
+            Assert.Equal("Vessel", groups["Vessel.Heading.Compass"]);
+            Assert.Equal("Engine", groups["Engine.Speed3"]);
+        }
+
+        [Fact]
+        public void SnapshotListsMatchingChannelsSorted()
+        {
+            string[] systemChannels = Manager.GetSnapshot(new Regex("Depth")).Split('\n')
+                .Where(line => line.StartsWith("System: ")).Select(line => line.Split(' ')[1]).ToArray();
+
+            Assert.Equal(new[] { "Depth+Keel", "Depth+Transducer-NMEA0183", "Depth+Transducer-NMEA2000", "Depth+Transducer-Sounder", "Depth+Water" }, systemChannels);
+        }
+
+        [Fact]
+        public void BearingModeSelectsTheTrueOrMagneticSource()
+        {
+            Manager.HandleCalculatedChannelUpdate("Nav.Dest.Bearing+True", 100.0);
+
+            Manager.SetChannelConfig(Command.UserChannels_Magnetic);
+            Assert.Equal("Nav.Dest.Bearing+Mag", Manager.GetFacadeChannel("Nav.Dest.Bearing").ChannelID);
+            Assert.Equal(96.5, Value("Nav.Dest.Bearing"));
+
+            Manager.SetChannelConfig(Command.UserChannels_True);
+            Assert.Equal("Nav.Dest.Bearing+True", Manager.GetFacadeChannel("Nav.Dest.Bearing").ChannelID);
+            Assert.Equal(100.0, Value("Nav.Dest.Bearing"));
+        }
+
+        [Fact]
+        public void VariationSourceSelectsTheAutomaticOrManualVariation()
+        {
+            Manager.SetChannelConfig(Command.UserChannels_VariationSourceAutomatic);
+            Assert.Equal("Mag.Variation+Automatic", Manager.GetFacadeChannel("Mag.Variation").ChannelID);
+
+            Manager.SetChannelConfig(Command.UserChannels_VariationSourceManual);
+            Assert.Equal("Mag.Variation+Manual", Manager.GetFacadeChannel("Mag.Variation").ChannelID);
+            Assert.Equal(3.5, Value("Mag.Variation"));
+        }
+    }
+}

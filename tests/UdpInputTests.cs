@@ -1,0 +1,64 @@
+using System;
+using Torrimex.Obdatra.ChannelManager.Channel;
+using Torrimex.Obdatra.EventMediatorPublishableEvents;
+using Xunit;
+using static Torrimex.Obdatra.ChannelManager.Tests.Helpers;
+
+namespace Torrimex.Obdatra.ChannelManager.Tests
+{
+    public class UdpInputTests
+    {
+        [Fact]
+        public void Nmea0183StateDataReachesTheChannels()
+        {
+            SendStateData(SounderDataPort, "DepthBelowTransducer=", "WaterSpeed=", "WaterTemperature=");
+            SendStateData(StateDataPort, "DepthBelowTransducer=12.5", "Latitude=51.5", "Longitude=-1.25", "UTC=86400",
+                "Satellite=id:5,used:1,elev:30,azimuth:120,snr:40", "WaterTemperature=14", "WaterSpeed=3", "TrueWindSpeed=7.5");
+
+            WaitFor(() => 7.5.Equals(Value("Wind.True.Speed")));
+            Assert.Equal(12.5, Value("Depth+Transducer"));
+            Assert.Equal(13.5, Value("Depth+Water"));
+            Assert.Equal(new Position { Lat = 51.5, Lon = -1.25 }, Value("Vessel.Pos"));
+            Assert.Equal(new DateTime(1970, 1, 2, 0, 0, 0, DateTimeKind.Utc), Manager.GetSystemChannelByID("Nav.UTC-NMEA0183").CurrentValue);
+            SatelliteInfo satellite = Assert.Single((SatelliteInfo[])Value("GPS.Satellites"));
+            Assert.Equal(new SatelliteInfo(5, 40, "In Use", 120, 30, true), satellite);
+            Assert.Equal(14.5, Value("Temperature.Water"));
+            Assert.Equal(3.0, Value("Vessel.Speed.Water"));
+        }
+
+        [Fact]
+        public void SounderDataIsScaledAndComesFirst()
+        {
+            SendStateData(StateDataPort, "DepthBelowTransducer=20");
+            SendStateData(SounderDataPort, "DepthBelowTransducer=1234", "WaterSpeed=250", "WaterTemperature=215");
+
+            WaitFor(() => 22.0.Equals(Value("Temperature.Water")));
+            Assert.Equal(12.34, Value("Depth+Transducer"));
+            Assert.Equal(2.5, Value("Vessel.Speed.Water"));
+        }
+
+        [Fact]
+        public void EmptyValueMakesTheChannelUnavailableAndUnknownNamesChangeNothing()
+        {
+            SendStateData(StateDataPort, "TrueWindSpeed=5");
+            WaitFor(() => 5.0.Equals(Value("Wind.True.Speed")));
+
+            SendStateData(StateDataPort, "NoSuchVariable=9", "TrueWindSpeed=", "ApparentWindSpeed=6");
+
+            WaitFor(() => 6.0.Equals(Value("Wind.Apparent.Speed")));
+            Assert.False(Manager.GetUserChannelByID("Wind.True.Speed").IsAvailable);
+        }
+
+        [Fact]
+        public void HeadingPriorityDropsTheOtherHeading()
+        {
+            SendStateData(StateDataPort, "Heading=100");
+            SendStateData(StateDataPort, "HeadingMagnetic=97");
+            SendStateData(StateDataPort, "TrueWindSpeed=8");
+
+            WaitFor(() => 8.0.Equals(Value("Wind.True.Speed")));
+            Assert.Equal(100.0, Value("Vessel.Heading.Compass+True"));
+            Assert.False(Manager.GetSystemChannelByID("Vessel.Heading.Compass+Mag-NMEA0183").IsAvailable);
+        }
+    }
+}
