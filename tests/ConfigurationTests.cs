@@ -14,7 +14,7 @@ namespace Torrimex.Obdatra.ChannelManager.Tests
         {
             List<IClientChannel> channels = Manager.GetClonedClientChannels().ToList();
 
-            Assert.Equal(324, channels.Count);
+            Assert.Equal(193 + 131, channels.Count); // a facade of every system channel, and every composite user channel
             Assert.All(channels, channel => Assert.NotEqual(string.Empty, channel.Group));
             IClientChannel depth = channels.Single(channel => channel.ChannelID == "Depth+Transducer");
             Assert.Equal("DBT", depth.DisplayTitle);

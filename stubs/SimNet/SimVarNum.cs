@@ -4,25 +4,17 @@ using System;
 namespace Torrimex.Obdatra.SimNetInterface
 {
     /// <summary>
-    /// A numeric bus variable; setting its value or validity raises the matching event
+    /// A bus variable; setting its value or validity raises the matching event
     /// </summary>
-    public class SimVarNum
+    public class SimVar<T>
     {
-        private double _Value;
+        private T _Value;
         private bool _Valid;
-
-        public SimVarNum(string name)
-        {
-            Name = name;
-        }
 
         public event EventHandler ValueChanged;
         public event EventHandler ValidChanged;
-        public event EventHandler ScaleChanged;
 
-        public string Name { get; private set; }
-
-        public double Value
+        public T Value
         {
             get { return _Value; }
             set
@@ -41,6 +33,28 @@ namespace Torrimex.Obdatra.SimNetInterface
                 ValidChanged?.Invoke(this, EventArgs.Empty);
             }
         }
+    }
+
+    /// <summary>
+    /// A numeric bus variable
+    /// </summary>
+    public class SimVarNum : SimVar<double>
+    {
+        public SimVarNum(string name)
+        {
+            Name = name;
+        }
+
+        /// <summary>
+        /// The stand-in's scale never changes
+        /// </summary>
+        public event EventHandler ScaleChanged
+        {
+            add { }
+            remove { }
+        }
+
+        public string Name { get; private set; }
     }
 
     /// <summary>
@@ -64,32 +78,7 @@ namespace Torrimex.Obdatra.SimNetInterface
     /// <summary>
     /// The satellites in view
     /// </summary>
-    public class SimVarSatellites
+    public class SimVarSatellites : SimVar<object[]>
     {
-        private object[] _Value = new object[0];
-        private bool _Valid;
-
-        public event EventHandler ValueChanged;
-        public event EventHandler ValidChanged;
-
-        public object[] Value
-        {
-            get { return _Value; }
-            set
-            {
-                _Value = value;
-                ValueChanged?.Invoke(this, EventArgs.Empty);
-            }
-        }
-
-        public bool Valid
-        {
-            get { return _Valid; }
-            set
-            {
-                _Valid = value;
-                ValidChanged?.Invoke(this, EventArgs.Empty);
-            }
-        }
     }
 }
