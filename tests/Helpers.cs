@@ -29,6 +29,17 @@ namespace Torrimex.Obdatra.ChannelManager.Tests
         }
 
         /// <summary>
+        /// Sends state data, then waits until it is applied and the listener has handed on the whole datagram
+        /// (a user channel reselects its source on the thread of the source that changed)
+        /// </summary>
+        internal static void SendStateData(int port, Func<bool> applied, params string[] lines)
+        {
+            SendStateData(port, lines);
+            WaitFor(applied);
+            Thread.Sleep(100);
+        }
+
+        /// <summary>
         /// Sets a bus variable as the bus does: valid, then its value
         /// </summary>
         internal static void SetSimVar(SimVarNum variable, double value)

@@ -23,9 +23,8 @@ namespace Torrimex.Obdatra.ChannelManager.Tests
         [Fact]
         public void SubscriberReceivesChannelValuesUntilItUnsubscribes()
         {
-            SendStateData(SounderDataPort, "DepthBelowTransducer=");
-            SendStateData(StateDataPort, "DepthBelowTransducer=");
-            WaitFor(() => !Manager.GetUserChannelByID("Depth+Transducer-NMEA0183").IsAvailable && !Manager.GetUserChannelByID("Depth+Transducer-Sounder").IsAvailable);
+            SendStateData(SounderDataPort, () => !Manager.GetSystemChannelByID("Depth+Transducer-Sounder").IsAvailable, "DepthBelowTransducer=");
+            SendStateData(StateDataPort, () => !Manager.GetSystemChannelByID("Depth+Transducer-NMEA0183").IsAvailable, "DepthBelowTransducer=");
             SetSimVar(SimNetVariables.varDepth, 7.25);
             using (UdpClient client = NewClient(NcsServer))
             {

@@ -82,12 +82,9 @@ namespace Torrimex.Obdatra.ChannelManager.Tests
         [Fact]
         public void CalculatedChannelsFollowAllTheirInputs()
         {
-            SendStateData(SounderDataPort, "DepthBelowTransducer=");
-            SendStateData(StateDataPort, "DepthBelowTransducer=", "Heading=", "HeadingMagnetic=");
-            WaitFor(() => !Manager.GetUserChannelByID("Depth+Transducer-NMEA0183").IsAvailable
-                && !Manager.GetUserChannelByID("Depth+Transducer-Sounder").IsAvailable
-                && !Manager.GetUserChannelByID("Vessel.Heading.Compass+Mag-NMEA0183").IsAvailable
-                && !Manager.GetUserChannelByID("Vessel.Heading.Compass+True-NMEA0183").IsAvailable);
+            SendStateData(SounderDataPort, () => !Manager.GetSystemChannelByID("Depth+Transducer-Sounder").IsAvailable, "DepthBelowTransducer=");
+            SendStateData(StateDataPort, () => !Manager.GetSystemChannelByID("Vessel.Heading.Compass+Mag-NMEA0183").IsAvailable,
+                "DepthBelowTransducer=", "Heading=", "HeadingMagnetic=");
             SimNetVariables.varMagVar.Valid = false;
 
             SetSimVar(SimNetVariables.varDepth, 10);

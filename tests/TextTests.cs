@@ -49,12 +49,10 @@ namespace Torrimex.Obdatra.ChannelManager.Tests
                 WaitFor(() => ((double)code).Equals(Value("Nav.GPS.Quality")));
                 Assert.Equal(expected[code - 1], Text("Nav.GPS.Quality"));
             }
-            SendStateData(StateDataPort, "GsaFixMode=3", "FixQuality=");
-            WaitFor(() => !Manager.GetUserChannelByID("Nav.GPS.Quality-NMEA0183").IsAvailable);
+            SendStateData(StateDataPort, () => !Manager.GetUserChannelByID("Nav.GPS.Quality-NMEA0183").IsAvailable, "GsaFixMode=3", "FixQuality=");
             SendStateData(StateDataPort, "FixQuality=3");
             WaitFor(() => Text("Nav.GPS.Quality") == "Automatic 3D");
-            SendStateData(StateDataPort, "FixQuality=");
-            WaitFor(() => !Manager.GetUserChannelByID("Nav.GPS.Quality-NMEA0183").IsAvailable);
+            SendStateData(StateDataPort, () => !Manager.GetUserChannelByID("Nav.GPS.Quality-NMEA0183").IsAvailable, "FixQuality=");
             SetSimVar(SimNetVariables.varGnssFixQuality, 2);
             Assert.Equal("DGPS Fix", Text("Nav.GPS.Quality"));
             SetSimVar(SimNetVariables.varGnssFixQuality, 8);

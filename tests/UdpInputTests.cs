@@ -11,7 +11,8 @@ namespace Torrimex.Obdatra.ChannelManager.Tests
         [Fact]
         public void Nmea0183StateDataReachesTheChannels()
         {
-            SendStateData(SounderDataPort, "DepthBelowTransducer=", "WaterSpeed=", "WaterTemperature=");
+            SendStateData(SounderDataPort, () => !Manager.GetSystemChannelByID("Temperature.Water-Sounder").IsAvailable,
+                "DepthBelowTransducer=", "WaterSpeed=", "WaterTemperature=");
             SendStateData(StateDataPort, "DepthBelowTransducer=12.5", "Latitude=51.5", "Longitude=-1.25", "UTC=86400",
                 "Satellite=id:5,used:1,elev:30,azimuth:120,snr:40", "WaterTemperature=14", "WaterSpeed=3", "TrueWindSpeed=7.5");
 
@@ -29,7 +30,7 @@ namespace Torrimex.Obdatra.ChannelManager.Tests
         [Fact]
         public void SounderDataIsScaledAndComesFirst()
         {
-            SendStateData(StateDataPort, "DepthBelowTransducer=20");
+            SendStateData(StateDataPort, () => 20.0.Equals(Value("Depth+Transducer-NMEA0183")), "DepthBelowTransducer=20");
             SendStateData(SounderDataPort, "DepthBelowTransducer=1234", "WaterSpeed=250", "WaterTemperature=215");
 
             WaitFor(() => 22.0.Equals(Value("Temperature.Water")));

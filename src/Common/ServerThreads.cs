@@ -18,7 +18,8 @@ namespace Torrimex.Obdatra.Common
     }
 
     /// <summary>
-    /// Stops a server thread. .NET has no Thread.Abort: the thread is interrupted, waited for and forgotten.
+    /// Stops a server thread whose parent has stopped running. .NET has no Thread.Abort: a thread that does not end
+    /// by itself at once is interrupted in its wait, then waited for; either way it is forgotten.
     /// </summary>
     public static class ThreadKiller
     {
@@ -26,8 +27,11 @@ namespace Torrimex.Obdatra.Common
         {
             if (thread != null)
             {
-                thread.Interrupt();
-                thread.Join(5000);
+                if (!thread.Join(500))
+                {
+                    thread.Interrupt();
+                    thread.Join(5000);
+                }
                 thread = null;
             }
         }
