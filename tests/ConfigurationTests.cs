@@ -1,6 +1,8 @@
 using System.Collections.Generic;
+using System.ComponentModel;
 using System.Linq;
 using System.Text.RegularExpressions;
+using Torrimex.Obdatra.ChannelManager.Channel;
 using Torrimex.Obdatra.ClientChannels;
 using Xunit;
 using static Torrimex.Obdatra.ChannelManager.Tests.Helpers;
@@ -43,6 +45,32 @@ namespace Torrimex.Obdatra.ChannelManager.Tests
                 .Where(line => line.StartsWith("System: ")).Select(line => line.Split(' ')[1]).ToArray();
 
             Assert.Equal(new[] { "Depth+Keel", "Depth+Transducer-NMEA0183", "Depth+Transducer-NMEA2000", "Depth+Transducer-Sounder", "Depth+Water" }, systemChannels);
+        }
+
+        [Fact]
+        public void ChannelContainerReportsAddedAndRemovedChannels()
+        {
+            UserChannels channels = new UserChannels();
+            List<ListChangedType> changes = new List<ListChangedType>();
+            channels.ListChanged += (sender, e) => changes.Add(e.ListChangedType);
+            ConstantChannel first = new ConstantChannel("Test.First", "First", "Scalar");
+
+            channels.Add(first);
+            channels.Remove(first);
+            channels.Add(new ConstantChannel("Test.Second", "Second", "Scalar"));
+
+            Assert.Equal(new[] { ListChangedType.ItemAdded, ListChangedType.ItemDeleted, ListChangedType.ItemAdded }, changes);
+            Assert.Null(channels["First"]);
+        }
+
+        [Fact]
+        public void ValueSetThroughAUserChannelKeepsItAvailable()
+        {
+            IUserChannel hdop = Manager.GetUserChannelByID("Nav.GPS.HDOP");
+            hdop.CurrentValue = 1.2;
+
+            Assert.True(hdop.IsAvailable);
+            Assert.Equal(1.2, hdop.CurrentValue);
         }
 
         [Fact]

@@ -2,6 +2,7 @@ using System;
 using System.Linq;
 using System.Text.RegularExpressions;
 using Torrimex.Obdatra.ChannelManager.Channel;
+using Torrimex.Obdatra.ChannelManager.Channel.ArithmeticCalculation;
 using Torrimex.Obdatra.Common.UnitConversion;
 using Torrimex.Obdatra.Nmea2000;
 using Torrimex.Obdatra.SimNetInterface;
@@ -27,6 +28,8 @@ namespace Torrimex.Obdatra.ChannelManager.Tests
             SetSimVar(SimNetVariables.varMeasRate, 1.5);
             SimNetVariables.varSatellites.Valid = true;
             SimNetVariables.varSatellites.Value = new object[] { 4, 9, 17 };
+            SimNetVariables.varUtcTime.Valid = true; // validity events rebuild the combined values too
+            SimNetVariables.varLong.Valid = true;
 
             Assert.Equal(8.5, Value("Depth+Transducer-NMEA2000"));
             Assert.Equal(Speed.Knots(10).InMetersPerSecond, Value("Vessel.Speed.Ground-NMEA2000"));
@@ -89,9 +92,11 @@ namespace Torrimex.Obdatra.ChannelManager.Tests
 
             SetSimVar(SimNetVariables.varDepth, 10);
             SetSimVar(SimNetVariables.varHeading, 358);
-            Assert.Equal(11.0, Value("Depth+Water"));
-            Assert.Equal(9.5, Value("Depth+Keel"));
+            SetSimVar(SimNetVariables.varTruWindAng, 35);
+            Assert.Equal(10.5, Value("Depth+Water"));
+            Assert.Equal(9.0, Value("Depth+Keel"));
             Assert.Equal(1.5, Value("Vessel.Heading.Compass.Calc+True"));
+            Assert.Equal(33.0, Value("Wind.True.Direction+True"));
 
             SimNetVariables.varHeading.Value = 2;
             Assert.Equal(358.5, Value("Vessel.Heading.Compass.Calc+Mag"));
@@ -100,6 +105,24 @@ namespace Torrimex.Obdatra.ChannelManager.Tests
             SimNetVariables.varHeading.Valid = false;
             Assert.Null(Value("Depth+Keel"));
             Assert.Null(Value("Vessel.Heading.Compass.Calc+True"));
+        }
+
+        [Fact]
+        public void CalculationCombinesChildResultsWithItsOwnOperator()
+        {
+            ConstantChannel[] inputs = new[] { 2, 3, 4, 5 }.Select(value => new ConstantChannel("Test." + value, "Test", "Scalar")).ToArray();
+            foreach (ConstantChannel input in inputs)
+            {
+                input.SetCurrentValue(input.ChannelID.Substring(5));
+            }
+            ArithmeticCalculatedChannel sumOfProducts = new ArithmeticCalculatedChannel("Test.SumOfProducts", "Test", "Scalar",
+                new Calculation(OperatorType.Sum,
+                    new Calculation(OperatorType.Multiplication, inputs[0], inputs[1]),
+                    new Calculation(OperatorType.Multiplication, inputs[2], inputs[3])));
+
+            Assert.Equal(2.0 * 3 + 4 * 5, sumOfProducts.CurrentValue);
+            inputs[0].SetCurrentValue("3");
+            Assert.Equal(3.0 * 3 + 4 * 5, sumOfProducts.CurrentValue);
         }
     }
 }

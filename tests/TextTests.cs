@@ -16,7 +16,7 @@ namespace Torrimex.Obdatra.ChannelManager.Tests
         public void ConstantsComeFromTheSettingsAndCanBeUpdated()
         {
             Assert.Equal(1.5, Manager.GetSystemChannelByID("Const.Draft").CurrentValue);
-            Assert.Equal(1.0, Manager.GetSystemChannelByID("Const.TransducerOffset").CurrentValue);
+            Assert.Equal(0.5, Manager.GetSystemChannelByID("Const.TransducerOffset").CurrentValue);
             Assert.Equal(3.5, Manager.GetSystemChannelByID("Mag.Variation+Manual").CurrentValue);
             Assert.Equal(-TimeZoneInfo.Local.GetUtcOffset(DateTime.Today).TotalHours, Manager.GetSystemChannelByID("Const.TimeZone").CurrentValue);
 

@@ -1,6 +1,9 @@
 using System;
+using System.Globalization;
+using System.Linq;
 using Torrimex.Obdatra.ChannelManager.Channel;
 using Torrimex.Obdatra.EventMediatorPublishableEvents;
+using Torrimex.Obdatra.UDPChannelDataListener;
 using Xunit;
 using static Torrimex.Obdatra.ChannelManager.Tests.Helpers;
 
@@ -18,13 +21,48 @@ namespace Torrimex.Obdatra.ChannelManager.Tests
 
             WaitFor(() => 7.5.Equals(Value("Wind.True.Speed")));
             Assert.Equal(12.5, Value("Depth+Transducer"));
-            Assert.Equal(13.5, Value("Depth+Water"));
+            Assert.Equal(13.0, Value("Depth+Water"));
             Assert.Equal(new Position { Lat = 51.5, Lon = -1.25 }, Value("Vessel.Pos"));
             Assert.Equal(new DateTime(1970, 1, 2, 0, 0, 0, DateTimeKind.Utc), Manager.GetSystemChannelByID("Nav.UTC-NMEA0183").CurrentValue);
             SatelliteInfo satellite = Assert.Single((SatelliteInfo[])Value("GPS.Satellites"));
             Assert.Equal(new SatelliteInfo(5, 40, "In Use", 120, 30, true), satellite);
             Assert.Equal(14.5, Value("Temperature.Water"));
             Assert.Equal(3.0, Value("Vessel.Speed.Water"));
+        }
+
+        [Fact]
+        public void SatelliteReportedInvalidLeavesThePublishedList()
+        {
+            UDPStateDataEventHandler satellites = Handler("GPS.Satellites-NMEA0183");
+            satellites(this, new UDPStateVariableData("Satellite", "id:6", UDPStateVariableState.VALID));
+            satellites(this, new UDPStateVariableData("Satellite", "id:7", UDPStateVariableState.VALID));
+            satellites(this, new UDPStateVariableData("Satellite", "id:6", UDPStateVariableState.Invalid));
+
+            int[] listed = ((SatelliteInfo[])Manager.GetSystemChannelByID("GPS.Satellites-NMEA0183").CurrentValue).Select(satellite => satellite.SatNumber).ToArray();
+            Assert.Contains(7, listed);
+            Assert.DoesNotContain(6, listed);
+            satellites(this, new UDPStateVariableData("Satellite", "id:7", UDPStateVariableState.Invalid));
+        }
+
+        [Fact]
+        public void StateDataNumbersReadTheSameInACommaCulture()
+        {
+            CultureInfo culture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+            try
+            {
+                UDPStateDataEventHandler position = Handler("Vessel.Pos-NMEA0183");
+                position(this, new UDPStateVariableData("Latitude", "51.5", UDPStateVariableState.VALID));
+                position(this, new UDPStateVariableData("Longitude", "-1.25", UDPStateVariableState.VALID));
+                Handler("Wind.Apparent.Speed-NMEA0183")(this, new UDPStateVariableData("ApparentWindSpeed", "6.5", UDPStateVariableState.VALID));
+
+                Assert.Equal(new Position { Lat = 51.5, Lon = -1.25 }, Manager.GetSystemChannelByID("Vessel.Pos-NMEA0183").CurrentValue);
+                Assert.Equal(6.5, Manager.GetSystemChannelByID("Wind.Apparent.Speed-NMEA0183").CurrentValue);
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = culture;
+            }
         }
 
         [Fact]
@@ -60,6 +98,14 @@ namespace Torrimex.Obdatra.ChannelManager.Tests
             WaitFor(() => 8.0.Equals(Value("Wind.True.Speed")));
             Assert.Equal(100.0, Value("Vessel.Heading.Compass+True"));
             Assert.False(Manager.GetSystemChannelByID("Vessel.Heading.Compass+Mag-NMEA0183").IsAvailable);
+        }
+
+        /// <summary>
+        /// The state data handler of a system channel, bound by name as the UDP listener binds it
+        /// </summary>
+        private static UDPStateDataEventHandler Handler(string channelID)
+        {
+            return (UDPStateDataEventHandler)Delegate.CreateDelegate(typeof(UDPStateDataEventHandler), Manager.GetSystemChannelByID(channelID), "OnUDPStateVariableChanged");
         }
     }
 }

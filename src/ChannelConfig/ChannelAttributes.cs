@@ -29,7 +29,7 @@ namespace Torrimex.Obdatra.ChannelManager.ChannelConfig
             {
             }
 
-            public string Abbreviation { get { return (string)this["Abbreviation"]; } }
+            public string Abbreviation { get { return IsNull("Abbreviation") ? string.Empty : (string)this["Abbreviation"]; } }
             public bool HasMultyInstances { get { return !IsNull("HasMultyInstances") && (bool)this["HasMultyInstances"]; } }
             public byte InstanceID { get { return IsNull("InstanceID") ? (byte)0 : (byte)this["InstanceID"]; } }
         }

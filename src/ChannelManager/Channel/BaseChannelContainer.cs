@@ -44,10 +44,12 @@ namespace Torrimex.Obdatra.ChannelManager.Channel
         /// <param name="channel"></param>
         public void Add(IChannel channel)
         {
-            
-            _Channels.Add(channel.ChannelID, channel);
-            _ChannelsNameKey[channel.ChannelName] = channel.ChannelID;
-            _ChannelsList.Add(channel);
+            lock (_Channels.SyncRoot)
+            {
+                _Channels.Add(channel.ChannelID, channel);
+                _ChannelsNameKey[channel.ChannelName] = channel.ChannelID;
+                _ChannelsList.Add(channel);
+            }
             channel.ChannelChanged += new EventHandler(ChannelValuesChangedEvent);
             OnListChangedEvent(new ListChangedEventArgs(ListChangedType.ItemAdded, _ChannelsList.IndexOf(channel)));
     
@@ -78,7 +80,11 @@ namespace Torrimex.Obdatra.ChannelManager.Channel
         {
             get
             {             
-                string ID = (string)_ChannelsNameKey[channelName];
+                string ID;
+                lock (_Channels.SyncRoot)
+                {
+                    ID = (string)_ChannelsNameKey[channelName];
+                }
                 if (ID != null)
                 {
                     // return the object (if exists) from the channel collection
@@ -229,11 +235,16 @@ namespace Torrimex.Obdatra.ChannelManager.Channel
         public void Remove(object value)
         {
             IChannel channel = value as IChannel;
-            _Channels.Remove(channel.ChannelID);
-            _ChannelsNameKey.Remove(channel.ChannelName);
-            _ChannelsList.Remove(channel);
+            int index;
+            lock (_Channels.SyncRoot)
+            {
+                index = _ChannelsList.IndexOf(channel);
+                _Channels.Remove(channel.ChannelID);
+                _ChannelsNameKey.Remove(channel.ChannelName);
+                _ChannelsList.Remove(channel);
+            }
             channel.ChannelChanged -= new EventHandler(ChannelValuesChangedEvent);
-            _ListChangedEventHandler = null;
+            OnListChangedEvent(new ListChangedEventArgs(ListChangedType.ItemDeleted, index));
         }
 
 

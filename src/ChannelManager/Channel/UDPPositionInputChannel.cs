@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Diagnostics.CodeAnalysis;
 using Torrimex.Obdatra.Common.UnitConversion;
 using Torrimex.Obdatra.ChannelManager.ChannelConfig;
@@ -52,12 +53,12 @@ namespace Torrimex.Obdatra.ChannelManager.Channel
 
             if (args.UDPStateVariableName == _LatStateVariableName)
             {
-                tempPosition.Lat = Convert.ToDouble(args.UDPStateVariableValue);
+                tempPosition.Lat = Convert.ToDouble(args.UDPStateVariableValue, CultureInfo.InvariantCulture);
             }
 
             if (args.UDPStateVariableName == _LonStateVariableName)
             {
-                tempPosition.Lon = Convert.ToDouble(args.UDPStateVariableValue);
+                tempPosition.Lon = Convert.ToDouble(args.UDPStateVariableValue, CultureInfo.InvariantCulture);
             }
             SetCurrentValue(tempPosition);
                        

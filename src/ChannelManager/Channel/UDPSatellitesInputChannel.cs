@@ -103,6 +103,7 @@ namespace Torrimex.Obdatra.ChannelManager.Channel
                                 }
                                 else
                                 {
+                                    SetCurrentValue(_List.ToArray());
                                     AvailabilityCheck();
                                 }
                             }

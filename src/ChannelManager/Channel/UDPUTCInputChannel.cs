@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using Torrimex.Obdatra.Common.UnitConversion.Constants;
 using Torrimex.Obdatra.ChannelManager.ChannelConfig;
 using Torrimex.Obdatra.UDPChannelDataListener;
@@ -35,7 +36,7 @@ namespace Torrimex.Obdatra.ChannelManager.Channel
 
 
                 double val;
-                if (double.TryParse(args.UDPStateVariableValue, out val))
+                if (double.TryParse(args.UDPStateVariableValue, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out val))
                 {
                     long Tempticks = (Convert.ToInt64(val) *10000000) + Conversion.UTCTimeDatum.Ticks;                    
                     if(Tempticks > TICKSCEILING)

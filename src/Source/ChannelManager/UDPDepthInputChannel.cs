@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using Torrimex.Obdatra.Logging;
 using Torrimex.Obdatra.UDPChannelDataListener;
 
@@ -59,7 +60,7 @@ namespace Torrimex.Obdatra.ChannelManager.Channel
 					return;
 				}
 
-				double value = Convert.ToDouble(args.UDPStateVariableValue);
+				double value = Convert.ToDouble(args.UDPStateVariableValue, CultureInfo.InvariantCulture);
 				this.SetCurrentValue(value);		
 			}
 		}	

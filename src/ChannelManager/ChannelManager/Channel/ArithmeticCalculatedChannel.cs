@@ -64,7 +64,7 @@ namespace Torrimex.Obdatra.ChannelManager.Channel.ArithmeticCalculation
             Operator = op;
             ChildCalculations = null;
             Constants = null;
-            Channels = new IChannel[1];
+            Channels = null;
         }
 
         /// <summary>
@@ -131,15 +131,25 @@ namespace Torrimex.Obdatra.ChannelManager.Channel.ArithmeticCalculation
         /// <returns>Indicates whether a valid result was possible</returns>
         private bool Calculate(ref double Value, ref bool InitialValueSet)
         {
-            // First do child calculations
+            // First do child calculations, each on its own, combining their results with this operator
             if (ChildCalculations != null)
             {
                 foreach (Calculation calc in ChildCalculations)
                 {
-                    if (calc.Calculate(ref Value, ref InitialValueSet) == false)
+                    double ChildValue = 0.0;
+                    if (calc.Calculate(ref ChildValue) == false)
                     {
                         return false;
                     }
+
+                    Value = !InitialValueSet ? ChildValue : Operator switch
+                    {
+                        OperatorType.Addition => Value + ChildValue,
+                        OperatorType.Subtraction => Value - ChildValue,
+                        OperatorType.Multiplication => Value * ChildValue,
+                        _ => Value / ChildValue
+                    };
+                    InitialValueSet = true;
                 }
             }
 

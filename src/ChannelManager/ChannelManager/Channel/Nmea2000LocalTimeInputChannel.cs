@@ -24,7 +24,7 @@ namespace Torrimex.Obdatra.ChannelManager.Channel
             CheckData();
         }
 
-        protected override void OnVariableValueChanged(object sender, SimVarNum simVarNum)
+        protected override void UpdateChannel()
         {
             CheckData();
         }

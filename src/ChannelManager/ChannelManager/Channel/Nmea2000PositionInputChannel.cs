@@ -35,7 +35,7 @@ namespace Torrimex.Obdatra.ChannelManager.Channel
             OnVariableScaleChanged(this, _SimVarLong);
         }
 
-        protected override void OnVariableValueChanged(object sender, SimVarNum simVarNum)
+        protected override void UpdateChannel()
         {
             if (SimNetVariables.varLat.Valid && SimNetVariables.varLong.Valid)
             {

@@ -151,6 +151,7 @@ namespace Torrimex.Obdatra.ChannelManager.Channel
             }
             set
             {
+                this._LastUpdated = System.DateTime.Now.Ticks;
                 _CurrentValue = value;
                 this.SetChannelAvailability(_CurrentValue != null);
             }

@@ -25,7 +25,7 @@ namespace Torrimex.Obdatra.ChannelManager.Channel
         }
 
 
-        protected override void OnVariableValueChanged(object sender, SimVarNum simVarNum)
+        protected override void UpdateChannel()
         {
             this.CheckData();
         }

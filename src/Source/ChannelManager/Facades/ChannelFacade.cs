@@ -682,7 +682,7 @@ namespace Torrimex.Obdatra.ChannelManager.Channel
 			if (this.FacadeChannel != null)
 			{
 				SelectChannel();
-				if (this.ChannelID == "Vessel.Heading.Ground+True" || this.FacadeChannel == null && !this.FacadeChannel.IsAvailable)
+				if (this.ChannelID == "Vessel.Heading.Ground+True" || this.FacadeChannel == null || !this.FacadeChannel.IsAvailable)
 					this.FireEvent(EventChannelIsAvailable);
 			}
 		}

@@ -1,5 +1,6 @@
 using GlobalProperties = Torrimex.Obdatra.SetupProperties.GlobalProperties;
 using System;
+using System.Globalization;
 using UDPChannelDataListenerFacade = Torrimex.Obdatra.UDPChannelDataListener.UDPChannelDataListenerFacade;
 using UDPStateDataEventHandler = Torrimex.Obdatra.UDPChannelDataListener.UDPStateDataEventHandler;
 using UDPStateVariableData = Torrimex.Obdatra.UDPChannelDataListener.UDPStateVariableData;
@@ -67,7 +68,7 @@ namespace Torrimex.Obdatra.ChannelManager.Channel
 					if (csValue != null)
 					{
 						double position;
-						if (Double.TryParse(csValue, out position))
+						if (Double.TryParse(csValue, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out position))
 						{
 							SetCurrentValue((Object)position);
 						}
@@ -115,7 +116,7 @@ namespace Torrimex.Obdatra.ChannelManager.Channel
 					// Convert value in local variable to avoid error when casting
 					// a value in UDPStateVariable to double
 					// e.g. (double)345.67 cast returns -8.33063446945344E-48
-					double waterTemp = Convert.ToDouble(args.UDPStateVariableValue);
+					double waterTemp = Convert.ToDouble(args.UDPStateVariableValue, CultureInfo.InvariantCulture);
 					waterTemp = waterTemp + GlobalProperties.Instance.SounderWaterTemperatureOffset;
 					SetCurrentValue(waterTemp);
 				}
@@ -164,7 +165,7 @@ namespace Torrimex.Obdatra.ChannelManager.Channel
 					// Convert value in local variable to avoid error when casting
                     // a value in UDPStateVariable to double
                     // e.g. (double)345.67 cast returns -8.33063446945344E-48
-					double waterSpeed = Convert.ToDouble(args.UDPStateVariableValue);
+					double waterSpeed = Convert.ToDouble(args.UDPStateVariableValue, CultureInfo.InvariantCulture);
 					SetCurrentValue(waterSpeed);
 				}
 				else
@@ -275,7 +276,7 @@ namespace Torrimex.Obdatra.ChannelManager.Channel
 				return;
 			}
 
-			double position = Convert.ToDouble(args.UDPStateVariableValue);
+			double position = Convert.ToDouble(args.UDPStateVariableValue, CultureInfo.InvariantCulture);
 			SetCurrentValue(position);
 		}
 

@@ -607,13 +607,13 @@ namespace Torrimex.Obdatra.ChannelManager
                             case "Wind.True.Direction+True":
                                 return new ArithmeticCalculatedChannel(channelConfig.ChannelID, channelConfig.ChannelName,
                                                               channelConfig.MeasurementType.ToString(),
-                                                              new Calculation(OperatorType.Subtract,
+                                                              new Calculation(OperatorType.Sum,
                                                                               new IChannel[] { _UserChannels.GetChannelID("Wind.True.Angle"),
                                                                               _UserChannels.GetChannelID("Vessel.Heading.Compass+True") }));
                             case "Wind.True.Direction+Mag":
                                 return new ArithmeticCalculatedChannel(channelConfig.ChannelID, channelConfig.ChannelName,
                                                               channelConfig.MeasurementType.ToString(),
-                                                              new Calculation(OperatorType.Subtract,
+                                                              new Calculation(OperatorType.Sum,
                                                                               new IChannel[] { _UserChannels.GetChannelID("Wind.True.Angle"),
                                                                               _UserChannels.GetChannelID("Vessel.Heading.Compass+Mag") }));
                             case "Nav.Dest.Bearing+Mag":
@@ -1100,7 +1100,7 @@ namespace Torrimex.Obdatra.ChannelManager
                 _ChannelAttributes = ConfigurationResourceRetriever.GetDataSet<ChannelAttributes>();
 
                 _PositionMagneticDeviation = _GlobalProperties.PositionMagneticDeviation;
-                _SounderKeelOffset = Convert.ToString(Math.Round(_GlobalProperties.SounderKeelOffset.InMeters));
+                _SounderKeelOffset = Convert.ToString(_GlobalProperties.SounderKeelOffset.InMeters);
                 _VesselStatisticsDraft = _GlobalProperties.VesselStatisticsDraft.InMeters.ToString();
                 _MagneticVariation = _GlobalProperties.PositionManualVariation.InDeg;
 
