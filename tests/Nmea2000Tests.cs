@@ -110,11 +110,7 @@ namespace Torrimex.Obdatra.ChannelManager.Tests
         [Fact]
         public void CalculationCombinesChildResultsWithItsOwnOperator()
         {
-            ConstantChannel[] inputs = new[] { 2, 3, 4, 5 }.Select(value => new ConstantChannel("Test." + value, "Test", "Scalar")).ToArray();
-            foreach (ConstantChannel input in inputs)
-            {
-                input.SetCurrentValue(input.ChannelID.Substring(5));
-            }
+            ConstantChannel[] inputs = new[] { "2", "3", "4", "5" }.Select(Constant).ToArray();
             ArithmeticCalculatedChannel sumOfProducts = new ArithmeticCalculatedChannel("Test.SumOfProducts", "Test", "Scalar",
                 new Calculation(OperatorType.Sum,
                     new Calculation(OperatorType.Multiplication, inputs[0], inputs[1]),
@@ -123,6 +119,13 @@ namespace Torrimex.Obdatra.ChannelManager.Tests
             Assert.Equal(2.0 * 3 + 4 * 5, sumOfProducts.CurrentValue);
             inputs[0].SetCurrentValue("3");
             Assert.Equal(3.0 * 3 + 4 * 5, sumOfProducts.CurrentValue);
+        }
+
+        private static ConstantChannel Constant(string value)
+        {
+            ConstantChannel channel = new ConstantChannel("Test." + value, "Test", "Scalar");
+            channel.SetCurrentValue(value);
+            return channel;
         }
     }
 }
