@@ -112,7 +112,7 @@ namespace Torrimex.Obdatra.ChannelManager.Tests
         {
             ConstantChannel[] inputs = new[] { "2", "3", "4", "5" }.Select(Constant).ToArray();
             ArithmeticCalculatedChannel sumOfProducts = new ArithmeticCalculatedChannel("Test.SumOfProducts", "Test", "Scalar",
-                new Calculation(OperatorType.Sum,
+                new Calculation(OperatorType.Addition,
                     new Calculation(OperatorType.Multiplication, inputs[0], inputs[1]),
                     new Calculation(OperatorType.Multiplication, inputs[2], inputs[3])));
 

@@ -36,12 +36,12 @@ namespace Torrimex.Obdatra.ChannelManager.Tests
             UDPStateDataEventHandler satellites = Handler("GPS.Satellites-NMEA0183");
             satellites(this, new UDPStateVariableData("Satellite", "id:6", UDPStateVariableState.VALID));
             satellites(this, new UDPStateVariableData("Satellite", "id:7", UDPStateVariableState.VALID));
-            satellites(this, new UDPStateVariableData("Satellite", "id:6", UDPStateVariableState.Invalid));
+            satellites(this, new UDPStateVariableData("Satellite", "id:6", UDPStateVariableState.INVALID));
 
             int[] listed = ((SatelliteInfo[])Manager.GetSystemChannelByID("GPS.Satellites-NMEA0183").CurrentValue).Select(satellite => satellite.SatNumber).ToArray();
             Assert.Contains(7, listed);
             Assert.DoesNotContain(6, listed);
-            satellites(this, new UDPStateVariableData("Satellite", "id:7", UDPStateVariableState.Invalid));
+            satellites(this, new UDPStateVariableData("Satellite", "id:7", UDPStateVariableState.INVALID));
         }
 
         [Fact]

@@ -553,80 +553,80 @@ namespace Torrimex.Obdatra.ChannelManager
                             case "Depth+Keel":
                                 return new ArithmeticCalculatedChannel(channelConfig.ChannelID, channelConfig.ChannelName,
                                                                     channelConfig.MeasurementType.ToString(),
-                                                                    new Calculation(OperatorType.Subtract,
+                                                                    new Calculation(OperatorType.Subtraction,
                                                                                     _SystemChannels.GetChannelID("Const.Draft"),
-                                                                                    new Calculation[] { new Calculation(OperatorType.Sum,
+                                                                                    new Calculation[] { new Calculation(OperatorType.Addition,
                                                                                                     new IChannel[] { _UserChannels.GetChannelID("Depth+Transducer"),
                                                                                                     _UserChannels.GetChannelID("Const.TransducerOffset") }) }));
                             case "Depth+Water":
                                 return new ArithmeticCalculatedChannel(channelConfig.ChannelID, channelConfig.ChannelName,
                                                                     channelConfig.MeasurementType.ToString(),
-                                                                        new Calculation(OperatorType.Sum,
+                                                                        new Calculation(OperatorType.Addition,
                                                                                         new IChannel[] { _UserChannels.GetChannelID("Depth+Transducer"),
                                                                                          _UserChannels.GetChannelID("Const.TransducerOffset") }));
 
                             case "Nav.Dest.DirectionToSteer+Mag":
                                 return new ArithmeticCalculatedChannel(channelConfig.ChannelID, channelConfig.ChannelName,
                                                                        channelConfig.MeasurementType.ToString(),
-                                                                        new Calculation(OperatorType.Subtract,
+                                                                        new Calculation(OperatorType.Subtraction,
                                                                                         new IChannel[] { _UserChannels.GetChannelID("Nav.Dest.DirectionToSteer+True"),
                                                                                          _UserChannels.GetChannelID("Mag.Variation") }));
                             case "Vessel.Heading.Compass.Calc+True":
                                 return new ArithmeticCalculatedChannel(channelConfig.ChannelID, channelConfig.ChannelName,
                                                                        channelConfig.MeasurementType.ToString(),
-                                                                        new Calculation(OperatorType.Sum,
+                                                                        new Calculation(OperatorType.Addition,
                                                                                         new IChannel[] { _UserChannels.GetChannelID("Vessel.Heading.Compass+Mag"),
                                                                                          _UserChannels.GetChannelID("Mag.Variation") }));
                             case "Vessel.Heading.Compass.Calc+Mag":
                                 return new ArithmeticCalculatedChannel(channelConfig.ChannelID, channelConfig.ChannelName,
                                                                        channelConfig.MeasurementType.ToString(),
-                                                                        new Calculation(OperatorType.Subtract,
+                                                                        new Calculation(OperatorType.Subtraction,
                                                                                         new IChannel[] { _UserChannels.GetChannelID("Vessel.Heading.Compass+True"),
                                                                                          _UserChannels.GetChannelID("Mag.Variation") }));
                             case "Vessel.Heading.Ground.Calc+Mag":
                                 //required in Magnetic case to convert to magnetic
                                 return new ArithmeticCalculatedChannel(channelConfig.ChannelID, channelConfig.ChannelName,
                                                                        channelConfig.MeasurementType.ToString(),
-                                                                        new Calculation(OperatorType.Subtract,
+                                                                        new Calculation(OperatorType.Subtraction,
                                                                                         new IChannel[] { _UserChannels.GetChannelID("Vessel.Heading.Ground+True"),
                                                                                          _UserChannels.GetChannelID("Mag.Variation") }));
                             
                             case "Nav.Dest.WP.Bearing+Mag":
                                 return new ArithmeticCalculatedChannel(channelConfig.ChannelID, channelConfig.ChannelName,
                                                               channelConfig.MeasurementType.ToString(),
-                                                              new Calculation(OperatorType.Subtract,
+                                                              new Calculation(OperatorType.Subtraction,
                                                                               new IChannel[] { _UserChannels.GetChannelID("Nav.Dest.WP.Bearing+True"),
                                                                               _UserChannels.GetChannelID("Mag.Variation") }));
 
                             case "Nav.HTD+Mag":
                                 return new ArithmeticCalculatedChannel(channelConfig.ChannelID, channelConfig.ChannelName,
                                                               channelConfig.MeasurementType.ToString(),
-                                                              new Calculation(OperatorType.Subtract,
+                                                              new Calculation(OperatorType.Subtraction,
                                                                               new IChannel[] { _UserChannels.GetChannelID("Nav.HTD+True"),
                                                                               _UserChannels.GetChannelID("Mag.Variation") }));
                             case "Wind.True.Direction+True":
                                 return new ArithmeticCalculatedChannel(channelConfig.ChannelID, channelConfig.ChannelName,
                                                               channelConfig.MeasurementType.ToString(),
-                                                              new Calculation(OperatorType.Sum,
+                                                              new Calculation(OperatorType.Addition,
                                                                               new IChannel[] { _UserChannels.GetChannelID("Wind.True.Angle"),
                                                                               _UserChannels.GetChannelID("Vessel.Heading.Compass+True") }));
                             case "Wind.True.Direction+Mag":
                                 return new ArithmeticCalculatedChannel(channelConfig.ChannelID, channelConfig.ChannelName,
                                                               channelConfig.MeasurementType.ToString(),
-                                                              new Calculation(OperatorType.Sum,
+                                                              new Calculation(OperatorType.Addition,
                                                                               new IChannel[] { _UserChannels.GetChannelID("Wind.True.Angle"),
                                                                               _UserChannels.GetChannelID("Vessel.Heading.Compass+Mag") }));
                             case "Nav.Dest.Bearing+Mag":
                                 return new ArithmeticCalculatedChannel(channelConfig.ChannelID, channelConfig.ChannelName,
                                                                        channelConfig.MeasurementType.ToString(),
-                                                                        new Calculation(OperatorType.Subtract,
+                                                                        new Calculation(OperatorType.Subtraction,
                                                                                         new IChannel[] { _UserChannels.GetChannelID("Nav.Dest.Bearing+True"),
                                                                                          _UserChannels.GetChannelID("Mag.Variation") }));
 
                             case "Nav.Dest+Mag":
                                 return new ArithmeticCalculatedChannel(channelConfig.ChannelID, channelConfig.ChannelName,
                                                                        channelConfig.MeasurementType.ToString(),
-                                                                        new Calculation(OperatorType.Subtract,
+                                                                        new Calculation(OperatorType.Subtraction,
                                                                                         new IChannel[] { _UserChannels.GetChannelID("Nav.Dest+True"),
                                                                                          _UserChannels.GetChannelID("Mag.Variation") }));
                             default:

@@ -79,7 +79,7 @@ namespace Torrimex.Obdatra.UDPChannelDataListener
                 {
                     continue;
                 }
-                UDPStateVariableData data = new UDPStateVariableData(name, value, value.Length == 0 ? UDPStateVariableState.Invalid : UDPStateVariableState.VALID);
+                UDPStateVariableData data = new UDPStateVariableData(name, value, value.Length == 0 ? UDPStateVariableState.INVALID : UDPStateVariableState.VALID);
                 foreach (UDPStateDataEventHandler handler in handlers.GetInvocationList())
                 {
                     try

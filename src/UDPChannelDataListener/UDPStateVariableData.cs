@@ -1,15 +1,12 @@
 namespace Torrimex.Obdatra.UDPChannelDataListener
 {
     /// <summary>
-    /// State of a received state variable (VALID, sValid, Updated and Good are one state)
+    /// State of a received state variable
     /// </summary>
     public enum UDPStateVariableState
     {
-        Invalid,
-        VALID,
-        sValid = VALID,
-        Updated = VALID,
-        Good = VALID
+        INVALID,
+        VALID
     }
 
     public delegate void UDPStateDataEventHandler(object sender, UDPStateVariableData args);

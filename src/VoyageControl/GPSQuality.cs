@@ -14,8 +14,6 @@ namespace Torrimex.Obdatra.VoyageControl
         ESTIMATED,
         MANUAL,
         SIMULATE,
-        Error,
-        Fix_Not_Available = NoFix,
-        INVALID = NotSet
+        Error
     }
 }

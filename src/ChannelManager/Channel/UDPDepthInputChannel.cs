@@ -50,7 +50,7 @@ namespace Torrimex.Obdatra.ChannelManager.Channel
 		{
 			if (args.UDPStateVariableName == this._DepthStateVariableName)
 			{
-				if (args.UDPStateVariableState == UDPStateVariableState.Updated)
+				if (args.UDPStateVariableState == UDPStateVariableState.VALID)
 				{
 					SetChannelAvailability(true);
 				}

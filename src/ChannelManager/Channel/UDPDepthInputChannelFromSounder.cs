@@ -34,7 +34,7 @@ namespace Torrimex.Obdatra.ChannelManager.Channel
         {
             if (args.UDPStateVariableName == _DepthStateVariableName)
             {
-                if (args.UDPStateVariableState == UDPStateVariableState.Good)
+                if (args.UDPStateVariableState == UDPStateVariableState.VALID)
                 {
                     SetChannelAvailability(true);
                 }

@@ -28,7 +28,7 @@ namespace Torrimex.Obdatra.ChannelManager.Channel
             {
                 string retval = _NoFix;
                 string fix = (this.CurrentValue ?? LT.NoValue).ToString();
-                GPSQuality qual = fix.Length > 1 ? GetGPSQuality(fix.Substring(1, 1)) : GPSQuality.Fix_Not_Available;
+                GPSQuality qual = fix.Length > 1 ? GetGPSQuality(fix.Substring(1, 1)) : GPSQuality.NoFix;
                 switch (qual)
                 {
                     case GPSQuality.Valid:
@@ -62,7 +62,7 @@ namespace Torrimex.Obdatra.ChannelManager.Channel
                     case GPSQuality.DGPS:
                         retval = _DGPS;
                         break;
-                    case GPSQuality.Fix_Not_Available:
+                    case GPSQuality.NoFix:
                         retval = _NoFix;
                         break;
                     case GPSQuality.Acquiring:
@@ -93,10 +93,10 @@ namespace Torrimex.Obdatra.ChannelManager.Channel
                     case 1:
                         return GPSQuality.Acquiring;
                     default:
-                        return GPSQuality.Fix_Not_Available;
+                        return GPSQuality.NoFix;
                 }
             }
-            return GPSQuality.INVALID;
+            return GPSQuality.NotSet;
         }
 
         internal UDPFixQualityChannel(string channelID, string channelName, string measurementType, string stateVariableName)

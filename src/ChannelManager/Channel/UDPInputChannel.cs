@@ -44,7 +44,7 @@ namespace Torrimex.Obdatra.ChannelManager.Channel
 		[Reflection.Obfuscation(Exclude=true,Feature="renaming")]
 		protected virtual void OnUDPStateVariableChanged(Object sender, UDPStateVariableData args)
 		{
-			if (args.UDPStateVariableState == UDPStateVariableState.sValid)
+			if (args.UDPStateVariableState == UDPStateVariableState.VALID)
 			{
 				SetChannelAvailability(true);
 			}
@@ -110,7 +110,7 @@ namespace Torrimex.Obdatra.ChannelManager.Channel
 			// Select channel events
 			if (args.UDPStateVariableName == _WaterTemperatureStateVariableName)
 			{
-				if (args.UDPStateVariableState == UDPStateVariableState.sValid)
+				if (args.UDPStateVariableState == UDPStateVariableState.VALID)
 				{
 					SetChannelAvailability(true);
 					// Convert value in local variable to avoid error when casting
@@ -159,7 +159,7 @@ namespace Torrimex.Obdatra.ChannelManager.Channel
 			// Select channel events
 			if (args.UDPStateVariableName == _WaterSpeedStateVariableName)
 			{
-				if (args.UDPStateVariableState == UDPStateVariableState.sValid)
+				if (args.UDPStateVariableState == UDPStateVariableState.VALID)
 				{
 					SetChannelAvailability(true);
 					// Convert value in local variable to avoid error when casting
@@ -227,7 +227,7 @@ namespace Torrimex.Obdatra.ChannelManager.Channel
 				return;
 			}
 
-			if (args.UDPStateVariableState == UDPStateVariableState.sValid)
+			if (args.UDPStateVariableState == UDPStateVariableState.VALID)
 			{
 				if (svName == "Heading")
 				{

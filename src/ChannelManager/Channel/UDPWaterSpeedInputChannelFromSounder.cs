@@ -31,7 +31,7 @@ namespace Torrimex.Obdatra.ChannelManager.Channel
         {
             if (args.UDPStateVariableName == _WaterSpeedStateVariableName)
             {
-                if (args.UDPStateVariableState == UDPStateVariableState.Good)
+                if (args.UDPStateVariableState == UDPStateVariableState.VALID)
                 {
                     SetChannelAvailability(true);
                 }

@@ -33,7 +33,7 @@ namespace Torrimex.Obdatra.ChannelManager.Channel
         {
             if (args.UDPStateVariableName == _WaterTemperatureStateVariableName)
             {
-                if (args.UDPStateVariableState == UDPStateVariableState.Good)
+                if (args.UDPStateVariableState == UDPStateVariableState.VALID)
                 {
                     SetChannelAvailability(true);
                     double retval = Convert.ToDouble(args.UDPStateVariableValue)/10;

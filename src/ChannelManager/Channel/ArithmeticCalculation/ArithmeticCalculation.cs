@@ -9,8 +9,6 @@ namespace Torrimex.Obdatra.ChannelManager.Channel.ArithmeticCalculation
         Addition,
         Subtraction,
         Multiplication,
-        Division,
-        Sum = Addition,
-        Subtract = Subtraction
+        Division
     };
 }
