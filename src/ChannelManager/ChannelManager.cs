@@ -128,15 +128,15 @@ namespace Torrimex.Obdatra.ChannelManager
         /// <returns></returns>
         public bool AttachChannelObserver(object channelID, object channelGuid)
         {
-            string Id = channelID.ToString();
-            Guid Id2 = (Guid) channelGuid;
+            string id = channelID.ToString();
+            Guid guid = (Guid) channelGuid;
 
             // have a hook to this channel.
-            ISubject s = _UserChannels.GetChannelID(Id) as ISubject;
+            ISubject s = _UserChannels.GetChannelID(id) as ISubject;
                                 
             if (s != null)
             {
-                s.Attach(Id, Id2);
+                s.Attach(id, guid);
                 return true;
             }
             return false;
@@ -150,15 +150,15 @@ namespace Torrimex.Obdatra.ChannelManager
         /// <returns></returns>
         public bool DetachChannelObserver(object channelID, object channelGuid)
         {
-            string Id = channelID.ToString();
-            Guid Id2 = (Guid)channelGuid;
+            string id = channelID.ToString();
+            Guid guid = (Guid)channelGuid;
 
             // have a hook to this channel.
-            ISubject s = _UserChannels.GetChannelID(Id) as ISubject;
+            ISubject s = _UserChannels.GetChannelID(id) as ISubject;
 
             if (s != null)
             {
-                s.Detach(Id, Id2);
+                s.Detach(id, guid);
                 return true;
             }
             return false;
@@ -361,8 +361,8 @@ namespace Torrimex.Obdatra.ChannelManager
 
                 if (_ChannelFailoverConfig.SystemChannels.FindByChannelID(channel.ChannelID) != null)
                 {
-                    ChannelFailoverConfig.SystemChannelsRow gm = _ChannelFailoverConfig.SystemChannels.FindByChannelID(channel.ChannelID);
-                    group = gm.Grouping;
+                    ChannelFailoverConfig.SystemChannelsRow systemChannelRow = _ChannelFailoverConfig.SystemChannels.FindByChannelID(channel.ChannelID);
+                    group = systemChannelRow.Grouping;
                 }
                 else
                 {
@@ -376,10 +376,10 @@ namespace Torrimex.Obdatra.ChannelManager
                         nameToSearch = srcChans[0].SystemChannelID;
                     
                         //now known to be a syst chan
-                        ChannelFailoverConfig.SystemChannelsRow gm = _ChannelFailoverConfig.SystemChannels.FindByChannelID(nameToSearch);
-                        if (gm != null)
+                        ChannelFailoverConfig.SystemChannelsRow systemChannelRow = _ChannelFailoverConfig.SystemChannels.FindByChannelID(nameToSearch);
+                        if (systemChannelRow != null)
                         {
-                            return gm.Grouping;
+                            return systemChannelRow.Grouping;
 
                         }                                  
                     }                    
@@ -779,10 +779,10 @@ namespace Torrimex.Obdatra.ChannelManager
         {
             if (Callback != null && Callback.Target is AppCalculatedChannel)
             {
-                AppCalculatedChannel tc = Callback.Target as AppCalculatedChannel;
-                if (tc != null)
+                AppCalculatedChannel channel = Callback.Target as AppCalculatedChannel;
+                if (channel != null)
                 {
-                    tc.UnRegisterAsCalculationDataSource(Callback);
+                    channel.UnRegisterAsCalculationDataSource(Callback);
                     return true;
                 }
             }

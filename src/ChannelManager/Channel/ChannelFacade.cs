@@ -45,7 +45,7 @@ namespace Torrimex.Obdatra.ChannelManager.Channel
 			try
 			{
 				object cv = CurrentValue;
-				string scv = cv == null ? "null" : cv.ToString();
+				string valueText = cv == null ? "null" : cv.ToString();
 				StringBuilder sb = new StringBuilder();
 				sb.Append("{ ");
 				int idx = 0;
@@ -61,7 +61,7 @@ namespace Torrimex.Obdatra.ChannelManager.Channel
 				var pp = sb.ToString();
 
 				string s = String.Format("{0}[{1}] {2} `{3}` {4} := {5}", 
-					ChannelID, _CurrentIndex, scv, TextValue, IsAvailable ? "OK" : "unavailable", pp);
+					ChannelID, _CurrentIndex, valueText, TextValue, IsAvailable ? "OK" : "unavailable", pp);
 				string ss = s.Replace("\n", @"\n");
 
 				return ss;
@@ -479,7 +479,7 @@ namespace Torrimex.Obdatra.ChannelManager.Channel
 		// the selection is in order of the priority and which one is currently online
 		private bool SelectChannel()
 		{
-			int OldChannel = -1;	// used when an active channel has gone offline and there are no active channels
+			int fallbackIndex = -1;	// used when an active channel has gone offline and there are no active channels
 
 			for (int i = 0; i < this._SourceChannels.Length; i++)
 			{
@@ -573,16 +573,16 @@ namespace Torrimex.Obdatra.ChannelManager.Channel
 				}
 
 				// Provides a default channel if we don't find one online
-				OldChannel = 0;
+				fallbackIndex = 0;
 			}
 
 			// If we haven't found an online channel then look for a default
-			if (OldChannel != -1)
+			if (fallbackIndex != -1)
 			{
-				if (OldChannel != this._CurrentIndex)
+				if (fallbackIndex != this._CurrentIndex)
 				{
 					this.OnSelectedChannelChanging();
-					this._CurrentIndex = OldChannel;
+					this._CurrentIndex = fallbackIndex;
 					this.OnSelectedChannelChanged();
 					return true;
 				}
@@ -609,10 +609,10 @@ namespace Torrimex.Obdatra.ChannelManager.Channel
 			if(this._CurrentIndex == -1 )
 				return;
 
-			IChannel FCh = this._SourceChannels[this._CurrentIndex];
-			if (FCh != null)
+			IChannel channel = this._SourceChannels[this._CurrentIndex];
+			if (channel != null)
 			{
-				FCh.IsAvailableChanged -= new EventHandler(this.chan_IsAvailableChanged);
+				channel.IsAvailableChanged -= new EventHandler(this.chan_IsAvailableChanged);
 				if( this._EventCount > 0 )
 					this.OnUnHookDataSourceEvents();
 			}
@@ -624,10 +624,10 @@ namespace Torrimex.Obdatra.ChannelManager.Channel
 			if(this._CurrentIndex == -1 )
 				return;
 
-			IChannel FCh = this._SourceChannels[this._CurrentIndex];
-			if (FCh != null)
+			IChannel channel = this._SourceChannels[this._CurrentIndex];
+			if (channel != null)
 			{
-				FCh.IsAvailableChanged += new EventHandler(this.chan_IsAvailableChanged);
+				channel.IsAvailableChanged += new EventHandler(this.chan_IsAvailableChanged);
 				if ( this._EventCount > 0 )
 					this.OnHookUpDataSourceEvents();
 			}
@@ -636,22 +636,22 @@ namespace Torrimex.Obdatra.ChannelManager.Channel
 		// Handles the Base case for clean unhooking of all Data Source Events
 		protected virtual void OnUnHookDataSourceEvents()
 		{
-			IChannel FCh = this.FacadeChannel;
-			if (FCh != null)
+			IChannel channel = this.FacadeChannel;
+			if (channel != null)
 			{
-				FCh.ChannelUnitInfoChanged -= new EventHandler(this.chan_ChannelUnitInfoChanged);	
-				FCh.CurrentValueChanged -= new EventHandler(this.chan_CurrentValueChanged);
+				channel.ChannelUnitInfoChanged -= new EventHandler(this.chan_ChannelUnitInfoChanged);	
+				channel.CurrentValueChanged -= new EventHandler(this.chan_CurrentValueChanged);
 			}
 		}
 		
 		// Hook up all possible events
 		protected virtual void OnHookUpDataSourceEvents()
 		{
-			IChannel FCh = this.FacadeChannel;
-			if (FCh != null)
+			IChannel channel = this.FacadeChannel;
+			if (channel != null)
 			{
-				FCh.ChannelUnitInfoChanged += new EventHandler(this.chan_ChannelUnitInfoChanged);	
-				FCh.CurrentValueChanged += new EventHandler(this.chan_CurrentValueChanged);
+				channel.ChannelUnitInfoChanged += new EventHandler(this.chan_ChannelUnitInfoChanged);	
+				channel.CurrentValueChanged += new EventHandler(this.chan_CurrentValueChanged);
 			}
 		}
 		#endregion

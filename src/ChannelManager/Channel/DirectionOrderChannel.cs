@@ -15,18 +15,18 @@ namespace Torrimex.Obdatra.ChannelManager.Channel
             get
             {
                 const string InvalidResult = "--.--";
-                byte sordVal; 
+                byte orderValue; 
                 
                 RudderDirectionOrderEnum retVal = RudderDirectionOrderEnum.Rudder_Order_Unknown;
                 if (IsAvailable)
                 {
-                    byte.TryParse(this.CurrentValue.ToString(), out sordVal);
-                    switch (sordVal)
+                    byte.TryParse(this.CurrentValue.ToString(), out orderValue);
+                    switch (orderValue)
                     {
                         case 0:
                         case 1:
                         case 2:
-                            retVal = (RudderDirectionOrderEnum)sordVal;
+                            retVal = (RudderDirectionOrderEnum)orderValue;
                             break;
                     }
                     return retVal.ToString().Replace("_", " ");

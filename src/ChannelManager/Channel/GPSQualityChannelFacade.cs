@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Collections;
-using ChannelMangerConfig = Torrimex.Obdatra.ChannelManager.ChannelConfig;
 using Timers = System.Timers;
 using FixQualitySource = Torrimex.Obdatra.Common.FixQualitySource;
 using LT = Torrimex.Toolkit.LanguageTranslation.LT;

@@ -9,38 +9,38 @@ namespace Torrimex.Obdatra.ChannelManager.Channel
     {
         #region private members
         // channel selector timer.
-        System.Timers.Timer _ChannelSelecterTimer;
+        System.Timers.Timer _ChannelSelectorTimer;
         // list of all valid input channels.
         List<IChannel> _InputChannels;
 
         //timer for selecting input channels.
         private void StartChannelSelectorTimer()
         {
-            if (_ChannelSelecterTimer == null)
+            if (_ChannelSelectorTimer == null)
             {
-                _ChannelSelecterTimer = new System.Timers.Timer();
-                _ChannelSelecterTimer.Interval = 1000;
-                _ChannelSelecterTimer.Elapsed += new ElapsedEventHandler(_ChannelSelectorTimer_Elapsed);
-                _ChannelSelecterTimer.Start();
+                _ChannelSelectorTimer = new System.Timers.Timer();
+                _ChannelSelectorTimer.Interval = 1000;
+                _ChannelSelectorTimer.Elapsed += new ElapsedEventHandler(_ChannelSelectorTimer_Elapsed);
+                _ChannelSelectorTimer.Start();
             }
         }
         // time = 1000ms.
         private void _ChannelSelectorTimer_Elapsed(object sender, ElapsedEventArgs e)
         {
-            if (_ChannelSelecterTimer == null)
+            if (_ChannelSelectorTimer == null)
             {
                 return;
             }
-            lock (_ChannelSelecterTimer)
+            lock (_ChannelSelectorTimer)
             {
                 object value;
                 bool state;
-                _ChannelSelecterTimer.Stop();
+                _ChannelSelectorTimer.Stop();
                 //find the current valid variable
                 FindCurrentChannelValue(out value, out state);
                 // trigger state change event, handle the event in ChannelFacade.
                 OnStateVariableChanged(value, state);
-                _ChannelSelecterTimer.Start();
+                _ChannelSelectorTimer.Start();
             }
         }
         /// <summary>
@@ -48,13 +48,13 @@ namespace Torrimex.Obdatra.ChannelManager.Channel
         /// </summary>
         private void StopChannelSelectorTimer()
         {
-            if (_ChannelSelecterTimer == null)
+            if (_ChannelSelectorTimer == null)
             {
                 return;
             }
-            _ChannelSelecterTimer.Elapsed -= new ElapsedEventHandler (_ChannelSelectorTimer_Elapsed);
-            _ChannelSelecterTimer.Stop();
-            _ChannelSelecterTimer = null;
+            _ChannelSelectorTimer.Elapsed -= new ElapsedEventHandler (_ChannelSelectorTimer_Elapsed);
+            _ChannelSelectorTimer.Stop();
+            _ChannelSelectorTimer = null;
         }
         private object _Lock = new object();
         #endregion
@@ -81,12 +81,12 @@ namespace Torrimex.Obdatra.ChannelManager.Channel
         /// <summary>
         /// Function to find the current component channel, in the inputdatachannels order.
         /// </summary>
-        /// <param name="_value">value of the valid channel</param>
-        /// <param name="_state">valid state of the stateVariableName</param>
-        private void FindCurrentChannelValue(out object _value, out bool _state)
+        /// <param name="value">value of the valid channel</param>
+        /// <param name="state">valid state of the stateVariableName</param>
+        private void FindCurrentChannelValue(out object value, out bool state)
         {
-            _value = null;
-            _state = false;
+            value = null;
+            state = false;
             if (_InputChannels == null || _InputChannels.Count == 0)
             {
                 return;
@@ -96,8 +96,8 @@ namespace Torrimex.Obdatra.ChannelManager.Channel
                 IChannel currentChannel = _InputChannels[currentIndex];
                 if (currentChannel.IsAvailable)
                 {
-                    _state = true;
-                    _value = currentChannel.CurrentValue;
+                    state = true;
+                    value = currentChannel.CurrentValue;
                     return;
                 }
             }
@@ -107,14 +107,14 @@ namespace Torrimex.Obdatra.ChannelManager.Channel
         /// <summary>
         /// Applies the value and availability of the currently selected input channel.
         /// </summary>
-        /// <param name="_value">Value of the selected channel.</param>
-        /// <param name="_state">Whether an available channel was found.</param>
-        private void OnStateVariableChanged(object _value, bool _state)
+        /// <param name="value">Value of the selected channel.</param>
+        /// <param name="state">Whether an available channel was found.</param>
+        private void OnStateVariableChanged(object value, bool state)
         {
-            if (_state)
+            if (state)
             {
-                SetChannelAvailability(_state);
-                SetCurrentValue(_value);
+                SetChannelAvailability(state);
+                SetCurrentValue(value);
             }
             else
             {

@@ -1,9 +1,7 @@
 using System.Collections;
 using System.Collections.Generic;
-using ChannelMangerConfig = Torrimex.Obdatra.ChannelManager.ChannelConfig;
 using Timers = System.Timers;
 using LT = Torrimex.Toolkit.LanguageTranslation.LT;
-using GP = Torrimex.Obdatra.SetupProperties.GlobalProperties;
 
 
 namespace Torrimex.Obdatra.ChannelManager.Channel

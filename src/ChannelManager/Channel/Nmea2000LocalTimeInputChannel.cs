@@ -11,15 +11,15 @@ namespace Torrimex.Obdatra.ChannelManager.Channel
     {
         private DateTime _defaultDate = new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc);
         private SimVarNum _simVarUtcDate;
-        private EventHandler _stuffChanged;
+        private EventHandler _utcDateChanged;
 
         internal Nmea2000LocalTimeInputChannel(IChannelData channelData, double preScale)
             : base(channelData, SimNetVariables.varUtcTime, preScale)
         {
             _simVarUtcDate = SimNetVariables.varUtcDate;
-            _simVarUtcDate.ValueChanged += (_stuffChanged = new EventHandler(StuffChanged));
-            _simVarUtcDate.ScaleChanged += _stuffChanged;
-            _simVarUtcDate.ValidChanged += _stuffChanged;
+            _simVarUtcDate.ValueChanged += (_utcDateChanged = new EventHandler(UtcDateChanged));
+            _simVarUtcDate.ScaleChanged += _utcDateChanged;
+            _simVarUtcDate.ValidChanged += _utcDateChanged;
 
             CheckData();
         }
@@ -38,9 +38,9 @@ namespace Torrimex.Obdatra.ChannelManager.Channel
                     if (disposing)
                     {
                         // Unregister from the SimVar
-                        _simVarUtcDate.ValueChanged -= _stuffChanged;
-                        _simVarUtcDate.ScaleChanged -= _stuffChanged;
-                        _simVarUtcDate.ValidChanged -= _stuffChanged;
+                        _simVarUtcDate.ValueChanged -= _utcDateChanged;
+                        _simVarUtcDate.ScaleChanged -= _utcDateChanged;
+                        _simVarUtcDate.ValidChanged -= _utcDateChanged;
                     }
                 }
 
@@ -65,7 +65,7 @@ namespace Torrimex.Obdatra.ChannelManager.Channel
             }
         }
 
-        private void StuffChanged(object sender, EventArgs e)
+        private void UtcDateChanged(object sender, EventArgs e)
         {
             CheckData();
         }

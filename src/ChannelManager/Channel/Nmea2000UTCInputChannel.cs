@@ -9,17 +9,17 @@ namespace Torrimex.Obdatra.ChannelManager.Channel
     {
         private DateTime _defaultDate;
         private SimVarNum _simVarUtcDate;
-        private EventHandler _stuffChanged;
+        private EventHandler _utcDateChanged;
 
         internal Nmea2000UTCInputChannel(IChannelData channelData, double preScale) : base(channelData, SimNetVariables.varUtcTime, preScale)
         {
             this._defaultDate = new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc);
             this._simVarUtcDate = SimNetVariables.varUtcDate;
 
-            this._stuffChanged = new EventHandler(StuffChanged);
-            this._simVarUtcDate.ValueChanged += this._stuffChanged;
-            this._simVarUtcDate.ScaleChanged += this._stuffChanged;
-            this._simVarUtcDate.ValidChanged += this._stuffChanged;
+            this._utcDateChanged = new EventHandler(UtcDateChanged);
+            this._simVarUtcDate.ValueChanged += this._utcDateChanged;
+            this._simVarUtcDate.ScaleChanged += this._utcDateChanged;
+            this._simVarUtcDate.ValidChanged += this._utcDateChanged;
 
             this.CheckData();
         }
@@ -38,9 +38,9 @@ namespace Torrimex.Obdatra.ChannelManager.Channel
                 {
                     if (disposing == true)
                     {
-                        this._simVarUtcDate.ValueChanged -= this._stuffChanged;
-                        this._simVarUtcDate.ScaleChanged -= this._stuffChanged;
-                        this._simVarUtcDate.ValidChanged -= this._stuffChanged;
+                        this._simVarUtcDate.ValueChanged -= this._utcDateChanged;
+                        this._simVarUtcDate.ScaleChanged -= this._utcDateChanged;
+                        this._simVarUtcDate.ValidChanged -= this._utcDateChanged;
                     }
                 }
                 base.Dispose(disposing);
@@ -63,7 +63,7 @@ namespace Torrimex.Obdatra.ChannelManager.Channel
             }
         }
 
-        private void StuffChanged(object sender, EventArgs e)
+        private void UtcDateChanged(object sender, EventArgs e)
         {
             this.CheckData();
         }

@@ -64,16 +64,16 @@ namespace Torrimex.Obdatra.ChannelManager.Channel
 			{
 				if (_StateVariableName.IndexOf(svName) != -1)
 				{
-					string csValue =  args.UDPStateVariableValue;
-					if (csValue != null)
+					string text =  args.UDPStateVariableValue;
+					if (text != null)
 					{
-						double position;
-						if (Double.TryParse(csValue, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out position))
+						double number;
+						if (Double.TryParse(text, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out number))
 						{
-							SetCurrentValue((Object)position);
+							SetCurrentValue(number);
 						}
 						else
-							SetCurrentValue(csValue);
+							SetCurrentValue(text);
 					}                 
 				}
 			}
@@ -276,8 +276,8 @@ namespace Torrimex.Obdatra.ChannelManager.Channel
 				return;
 			}
 
-			double position = Convert.ToDouble(args.UDPStateVariableValue, CultureInfo.InvariantCulture);
-			SetCurrentValue(position);
+			double heading = Convert.ToDouble(args.UDPStateVariableValue, CultureInfo.InvariantCulture);
+			SetCurrentValue(heading);
 		}
 
 		/// <summary>

@@ -12,7 +12,7 @@ namespace Torrimex.Obdatra.ChannelManager.Channel
         #region  Attributes
         string _LatStateVariableName;
         string _LonStateVariableName;      
-        private Position tempPosition = new Position();  
+        private Position _Position = new Position();  
         #endregion
         #region Constructor
         internal UDPPositionInputChannel(string channelID, string channelName, string measurementType)
@@ -53,14 +53,14 @@ namespace Torrimex.Obdatra.ChannelManager.Channel
 
             if (args.UDPStateVariableName == _LatStateVariableName)
             {
-                tempPosition.Lat = Convert.ToDouble(args.UDPStateVariableValue, CultureInfo.InvariantCulture);
+                _Position.Lat = Convert.ToDouble(args.UDPStateVariableValue, CultureInfo.InvariantCulture);
             }
 
             if (args.UDPStateVariableName == _LonStateVariableName)
             {
-                tempPosition.Lon = Convert.ToDouble(args.UDPStateVariableValue, CultureInfo.InvariantCulture);
+                _Position.Lon = Convert.ToDouble(args.UDPStateVariableValue, CultureInfo.InvariantCulture);
             }
-            SetCurrentValue(tempPosition);
+            SetCurrentValue(_Position);
                        
         }
         #endregion

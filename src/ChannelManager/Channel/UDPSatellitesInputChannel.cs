@@ -33,8 +33,8 @@ namespace Torrimex.Obdatra.ChannelManager.Channel
         {
             string value=string.Empty;
 
-            string[] split=null;
-            string[] split2 = null;
+            string[] fields=null;
+            string[] pair = null;
             string stringSatID = null;
             string stringInUse = null;
             string stringEle = null;
@@ -44,36 +44,36 @@ namespace Torrimex.Obdatra.ChannelManager.Channel
 
             value = args.UDPStateVariableValue;
 
-            split = value.Split(',');
+            fields = value.Split(',');
 
-            foreach (string val in split)
+            foreach (string val in fields)
             {
-                split2 = val.Split(':');
-                for (int i = 0; i < split2.Length; i++)
+                pair = val.Split(':');
+                for (int i = 0; i < pair.Length; i++)
                 {
-                    if (i == 0 && split2[i].Contains("id"))
+                    if (i == 0 && pair[i].Contains("id"))
                     {
-                        stringSatID = split2[i + 1];
+                        stringSatID = pair[i + 1];
                         break;
                     }
-                    else if (i == 0 && split2[i].Contains("used"))
+                    else if (i == 0 && pair[i].Contains("used"))
                     {
-                        stringInUse = split2[i + 1];
+                        stringInUse = pair[i + 1];
                         break;
                     }
-                    else if (i == 0 && split2[i].Contains("elev"))
+                    else if (i == 0 && pair[i].Contains("elev"))
                     {
-                        stringEle = split2[i + 1];
+                        stringEle = pair[i + 1];
                         break;
                     }
-                    else if (i == 0 && split2[i].Contains("azimuth"))
+                    else if (i == 0 && pair[i].Contains("azimuth"))
                     {
-                        stringAz = split2[i + 1];
+                        stringAz = pair[i + 1];
                         break;
                     }
-                    else if (i == 0 && split2[i].Contains("snr"))
+                    else if (i == 0 && pair[i].Contains("snr"))
                     {
-                        stringSnr = split2[i + 1];
+                        stringSnr = pair[i + 1];
                         break;
                     }
 
@@ -81,24 +81,23 @@ namespace Torrimex.Obdatra.ChannelManager.Channel
                 int satID;
                 if (int.TryParse(stringSatID,out satID))
                 {
-                    int azimuth;
-                    int elevation=(int.TryParse(stringEle, out azimuth)) ? azimuth : -1;
-                    int azimuthMtrs = (int.TryParse(stringAz, out azimuth)) ? azimuth : -1;
-                    int snr;
-                    int snrMtrs = (int.TryParse(stringSnr, out snr)) ? snr : 0;
+                    int parsed;
+                    int elevation=(int.TryParse(stringEle, out parsed)) ? parsed : -1;
+                    int azimuth = (int.TryParse(stringAz, out parsed)) ? parsed : -1;
+                    int snr = (int.TryParse(stringSnr, out parsed)) ? parsed : 0;
                     string inUse = (stringInUse == "1") ? LT.Get("_satelliteStatusInUse") : LT.Get("_satelliteStatusSpare");
-                    SatelliteInfo tempSat = new SatelliteInfo(satID, snrMtrs, inUse, azimuthMtrs, elevation, args.UDPStateVariableState == UDPStateVariableState.VALID);
+                    SatelliteInfo satellite = new SatelliteInfo(satID, snr, inUse, azimuth, elevation, args.UDPStateVariableState == UDPStateVariableState.VALID);
                     lock (_List)
                     {
-                        SatelliteInfo sat = _List.Find(new SatelliteInfoFindPredicate(tempSat.SatNumber).Match);
-                        if (sat.SatNumber != 0)
+                        SatelliteInfo listed = _List.Find(new SatelliteInfoFindPredicate(satellite.SatNumber).Match);
+                        if (listed.SatNumber != 0)
                         {
-                            if (!tempSat.Equals(sat))
+                            if (!satellite.Equals(listed))
                             {
-                                _List.Remove(sat);
-                                if (tempSat.Valid)
+                                _List.Remove(listed);
+                                if (satellite.Valid)
                                 {
-                                    _List.Add(tempSat);
+                                    _List.Add(satellite);
                                     SetCurrentValue(_List.ToArray());
                                 }
                                 else
@@ -110,9 +109,9 @@ namespace Torrimex.Obdatra.ChannelManager.Channel
                         }
                         else
                         {
-                            if (tempSat.Valid)
+                            if (satellite.Valid)
                             {
-                                _List.Add(tempSat);
+                                _List.Add(satellite);
                                 SetCurrentValue(_List.ToArray());
                             }
                             else

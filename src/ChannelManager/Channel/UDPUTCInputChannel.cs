@@ -13,10 +13,10 @@ namespace Torrimex.Obdatra.ChannelManager.Channel
         private string _myStateVariableName = "UTC";
 
 
-        internal UDPUTCInputChannel(string channelID,string channelName,string measurementType,string stateVarialbeName)
-            : base(channelID,channelName, measurementType, stateVarialbeName)
+        internal UDPUTCInputChannel(string channelID,string channelName,string measurementType,string stateVariableName)
+            : base(channelID,channelName, measurementType, stateVariableName)
         {
-            _myStateVariableName = stateVarialbeName;
+            _myStateVariableName = stateVariableName;
         }
 
         [System.Reflection.Obfuscation(Feature = "renaming")]
@@ -38,8 +38,8 @@ namespace Torrimex.Obdatra.ChannelManager.Channel
                 double val;
                 if (double.TryParse(args.UDPStateVariableValue, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out val))
                 {
-                    long Tempticks = (Convert.ToInt64(val) *10000000) + Conversion.UTCTimeDatum.Ticks;                    
-                    if(Tempticks > TICKSCEILING)
+                    long ticks = (Convert.ToInt64(val) *10000000) + Conversion.UTCTimeDatum.Ticks;                    
+                    if(ticks > TICKSCEILING)
                     {
                         return;
                     }

@@ -9,11 +9,11 @@ namespace Torrimex.Obdatra.ChannelManager.DCS
         #region fields
         
         private ArrayList _ChannelList = new ArrayList(10);
-        private int  _SubscriptionIterval   = 10;  
+        private int  _SubscriptionInterval   = 10;  
         private int  _UpdateRate = 1;
         private long _SubscriptionExpiryTime;
 
-        public int AsyncronousCompletionToken;
+        public int AsynchronousCompletionToken;
         public readonly int ClientID;
         public readonly IPEndPoint RemoteEndPoint;
         
@@ -29,11 +29,11 @@ namespace Torrimex.Obdatra.ChannelManager.DCS
 
         #region properties
 
-        public int SubscriptionIterval 
+        public int SubscriptionInterval 
         { 
             get 
             { 
-                return _SubscriptionIterval; 
+                return _SubscriptionInterval; 
             } 
         }
        
@@ -120,7 +120,7 @@ namespace Torrimex.Obdatra.ChannelManager.DCS
 
         public void ResetExpiryTime()
         {
-            _SubscriptionExpiryTime = DateTime.Now.Ticks + (10000001L*_SubscriptionIterval);
+            _SubscriptionExpiryTime = DateTime.Now.Ticks + (10000001L*_SubscriptionInterval);
         }
 
         public override string ToString()

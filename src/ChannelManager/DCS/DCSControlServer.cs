@@ -42,7 +42,7 @@ namespace Torrimex.Obdatra.ChannelManager.DCS
         {
         }
 
-        private void DSCControlThread()
+        private void DCSControlThread()
         {
             ThreadMonitor.LogThreadID(Thread.CurrentThread);
             using (Socket socket = new Socket(AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.Udp))
@@ -130,7 +130,7 @@ namespace Torrimex.Obdatra.ChannelManager.DCS
 
         private IDictionary ParseMessageHeaders(TextReader input)
         {
-            string msgBuff = null;
+            string line = null;
             IDictionary retval = null;
             string top = input.ReadLine();
             if (top != null)
@@ -139,19 +139,19 @@ namespace Torrimex.Obdatra.ChannelManager.DCS
             }
             if (top != null && top.Equals("POST * NCS/1.1"))
             {
-                while ((msgBuff = input.ReadLine()) != null)
+                while ((line = input.ReadLine()) != null)
                 {
-                    int lth = msgBuff.Length;
+                    int lth = line.Length;
                     if (lth == 0)
                         break;
-                    int i = msgBuff.IndexOf(':', 0);
+                    int i = line.IndexOf(':', 0);
                     if (i > 0)
                     {
                         if (retval == null)
                         {
                             retval = new ListDictionary();
                         }
-                        string[] split = new string[]{msgBuff.Substring(0,i).Trim(),msgBuff.Substring(i+1,msgBuff.Length-(i+1)).Trim()}; 
+                        string[] split = new string[]{line.Substring(0,i).Trim(),line.Substring(i+1,line.Length-(i+1)).Trim()}; 
                         retval[split[0].ToUpper()] = split[1].ToUpper();
                     }
                 }
@@ -193,16 +193,16 @@ namespace Torrimex.Obdatra.ChannelManager.DCS
             }
 
 			string action = header["ACTION"] as string;
-            string asyncrhonousChannelTokenString = header["ACP"] as string;
+            string asynchronousChannelTokenString = header["ACP"] as string;
             string updateRateString = header["UPDATERATE"] as string;
 
             ClientSubscription client = _ParentController[remoteEndPoint.GetHashCode()];
-            bool  isNewSubscription = (client != null);
+            bool  isSubscribed = (client != null);
 
             if (action == "SUBSCRIBE")
             {
                 int updateRate = int.Parse(updateRateString,CultureInfo.InvariantCulture);
-                int asyncTokenRequested =  int.Parse(asyncrhonousChannelTokenString,CultureInfo.InvariantCulture);
+                int asyncTokenRequested =  int.Parse(asynchronousChannelTokenString,CultureInfo.InvariantCulture);
                 string[] channelIds;
                 if ( ParseChannelsRequestedXML(data,out channelIds) )
                 {
@@ -212,13 +212,13 @@ namespace Torrimex.Obdatra.ChannelManager.DCS
                     {   
                         client = new ClientSubscription(remoteEndPoint);
                     }
-                    client.AsyncronousCompletionToken = asyncTokenRequested;
+                    client.AsynchronousCompletionToken = asyncTokenRequested;
                     client.UpdateRate = updateRate;
                     client.AddChannels(channelIds);
                       
-                    SendSubscriptionResponse(replySocket,client, !isNewSubscription, rejectedChannelNames);
+                    SendSubscriptionResponse(replySocket,client, !isSubscribed, rejectedChannelNames);
                     client.ResetExpiryTime();
-                    if ( ! isNewSubscription)
+                    if ( ! isSubscribed)
                     {
                         // register the new subscription
                         _ParentController.AddSubscription(client);
@@ -230,8 +230,8 @@ namespace Torrimex.Obdatra.ChannelManager.DCS
             {
                 if (client != null)
                 {
-                    int asyncTokenRequested =  int.Parse(asyncrhonousChannelTokenString,CultureInfo.InvariantCulture);
-                    client.AsyncronousCompletionToken = asyncTokenRequested;
+                    int asyncTokenRequested =  int.Parse(asynchronousChannelTokenString,CultureInfo.InvariantCulture);
+                    client.AsynchronousCompletionToken = asyncTokenRequested;
                     SendSubscriptionResponse(replySocket,client, false,null);
                     client.ResetExpiryTime();
                     return;
@@ -239,7 +239,7 @@ namespace Torrimex.Obdatra.ChannelManager.DCS
             }
             else if (action == "UNSUBSCRIBE")
             {
-                if (isNewSubscription)
+                if (isSubscribed)
                 {
                     _ParentController.RemoveSubscription(remoteEndPoint.GetHashCode());
                     DCSDataServer.TraceLogFilter.WriteLine(TraceLevel.Info,
@@ -316,10 +316,10 @@ namespace Torrimex.Obdatra.ChannelManager.DCS
             StreamWriter message = GetInitialisedStream();
 
     		message.WriteLine("NCS/1.1 200 Ok");
-            message.WriteLine("ACP: {0}",client.AsyncronousCompletionToken);
+            message.WriteLine("ACP: {0}",client.AsynchronousCompletionToken);
             message.WriteLine("UpdateRate: {0}",client.UpdateRate);
 		    message.WriteLine("NCSServer: {0}",_LocalEndpoint);
-		    message.WriteLine("CACHE_CONTROL: MAX-AGE = {0}",client.SubscriptionIterval);
+		    message.WriteLine("CACHE_CONTROL: MAX-AGE = {0}",client.SubscriptionInterval);
 
             if (IsNewSubscription)
             {
@@ -377,8 +377,8 @@ namespace Torrimex.Obdatra.ChannelManager.DCS
             }
             catch (System.Net.Sockets.SocketException e)
             {
-                string message2 = string.Format("NCS : NCS Control server Client Subscription [{0}]Failed",IsNewSubscription?"New":"Update");
-                ExceptionManager.Publish(new ChannelManagerException(message2, e));
+                string errorMessage = string.Format("NCS : NCS Control server Client Subscription [{0}]Failed",IsNewSubscription?"New":"Update");
+                ExceptionManager.Publish(new ChannelManagerException(errorMessage, e));
                 _ParentController.RemoveSubscription(client.RemoteEndPoint.GetHashCode());
             }
         }
@@ -452,7 +452,7 @@ namespace Torrimex.Obdatra.ChannelManager.DCS
             {
                 if (_Thread == null)
                 {
-                    _Thread = new Thread(new ThreadStart(DSCControlThread));
+                    _Thread = new Thread(new ThreadStart(DCSControlThread));
                     _Thread.Name = "DCS(Control)";
                     _Thread.IsBackground = true;
                     _Thread.Start();
