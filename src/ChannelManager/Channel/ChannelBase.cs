@@ -47,8 +47,7 @@ namespace Torrimex.Obdatra.ChannelManager.Channel
             if (this._ChannelUnitInfo == null)
             {
                 string message = string.Format("Unable to get unit conversion infomration for channel Id[{0}], Measurement Type[{1}]", this.ChannelID, this.MeasurementType);
-                ChannelManagerException ex = new ChannelManagerException(message);
-                throw ex;
+                throw new ChannelManagerException(message);
             }
 
             NauticalFormatProvider.Instance.FormattingChanged += new FormattingChangedEvent(ChannelBase_FormattingChanged);
@@ -192,8 +191,7 @@ namespace Torrimex.Obdatra.ChannelManager.Channel
             {
                 try
                 {
-                    String Ret = this.ToString();
-                    return Ret;
+                    return this.ToString();
                 }
                 catch (Exception ex)
                 {
@@ -347,8 +345,7 @@ namespace Torrimex.Obdatra.ChannelManager.Channel
                 return NullText;
             }
 
-            string retValue = NauticalFormatProvider.Instance.Format(DefaultFormatString, this.CurrentValue, LT.NumberFmt);
-            return retValue;
+            return NauticalFormatProvider.Instance.Format(DefaultFormatString, this.CurrentValue, LT.NumberFmt);
         }
 
         public string ToDebugInfo()

@@ -58,13 +58,9 @@ namespace Torrimex.Obdatra.ChannelManager.Channel
 				}
 				if (sb.Length > 2) sb.Length -= 2;
 				sb.Append("}");
-				var pp = sb.ToString();
-
 				string s = String.Format("{0}[{1}] {2} `{3}` {4} := {5}", 
-					ChannelID, _CurrentIndex, valueText, TextValue, IsAvailable ? "OK" : "unavailable", pp);
-				string ss = s.Replace("\n", @"\n");
-
-				return ss;
+					ChannelID, _CurrentIndex, valueText, TextValue, IsAvailable ? "OK" : "unavailable", sb);
+				return s.Replace("\n", @"\n");
 			}
 			catch
 			{
@@ -195,9 +191,8 @@ namespace Torrimex.Obdatra.ChannelManager.Channel
 				}
 				else if (this.FacadeChannel != null)
 				{
-					string textValue = this.FacadeChannel.TextValue;
-         	return textValue;
-      	}
+					return this.FacadeChannel.TextValue;
+				}
 				else
 					return "(null)";
 			}

@@ -13,7 +13,7 @@ namespace Torrimex.Obdatra.ChannelManager.Channel
 	public class GPSQualityChannelFacade : ChannelFacade
 	{
 		#region GPSQuality Channel facade
-		protected VoyageControl.GPSQuality _GPSQuality = (VoyageControl.GPSQuality) (-1);
+		protected VoyageControl.GPSQuality _GPSQuality = VoyageControl.GPSQuality.NotSet;
 		#endregion
 		
 		#region setup enum strings

@@ -68,7 +68,7 @@ namespace Torrimex.Obdatra.ChannelManager.Channel
             {
                 // all the input channels here must be UDP channels.
                 // they are processed in the order given.
-                _InputChannels.Add((IChannel)inputChannels[i]);
+                _InputChannels.Add(inputChannels[i]);
             }
             object value;
             bool state;

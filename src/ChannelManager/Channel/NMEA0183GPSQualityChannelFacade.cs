@@ -53,9 +53,7 @@ namespace Torrimex.Obdatra.ChannelManager.Channel
 
 						if (gsaFixMode != null && gsaFixMode.IsAvailable)
 						{
-							object gsaFixModeCurrentValue = gsaFixMode.CurrentValue;
-
-							switch (Convert.ToInt32(gsaFixModeCurrentValue))
+							switch (Convert.ToInt32(gsaFixMode.CurrentValue))
 							{
 								case 1:
 									retVal = _Auto;

@@ -1,5 +1,6 @@
 using System;
 using Torrimex.Obdatra.ChannelManager.ChannelConfig;
+using Torrimex.Obdatra.Common.UnitConversion.Constants;
 using Torrimex.Obdatra.SimNetInterface;
 
 namespace Torrimex.Obdatra.ChannelManager.Channel
@@ -9,7 +10,7 @@ namespace Torrimex.Obdatra.ChannelManager.Channel
     /// </summary>
     public class Nmea2000LocalTimeInputChannel : Nmea2000InputChannel
     {
-        private DateTime _defaultDate = new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc);
+        private DateTime _defaultDate = Conversion.UTCTimeDatum;
         private SimVarNum _simVarUtcDate;
         private EventHandler _utcDateChanged;
 

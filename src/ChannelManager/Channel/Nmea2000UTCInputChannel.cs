@@ -1,5 +1,6 @@
 using System;
 using Torrimex.Obdatra.ChannelManager.ChannelConfig;
+using Torrimex.Obdatra.Common.UnitConversion.Constants;
 using Torrimex.Obdatra.Logging;
 using Torrimex.Obdatra.SimNetInterface;
 
@@ -13,7 +14,7 @@ namespace Torrimex.Obdatra.ChannelManager.Channel
 
         internal Nmea2000UTCInputChannel(IChannelData channelData, double preScale) : base(channelData, SimNetVariables.varUtcTime, preScale)
         {
-            this._defaultDate = new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc);
+            this._defaultDate = Conversion.UTCTimeDatum;
             this._simVarUtcDate = SimNetVariables.varUtcDate;
 
             this._utcDateChanged = new EventHandler(UtcDateChanged);

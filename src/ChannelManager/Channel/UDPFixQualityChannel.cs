@@ -39,8 +39,7 @@ namespace Torrimex.Obdatra.ChannelManager.Channel
                             ChannelManager.Instance.GetUserChannelByID("Nav.GSAFixMode");
                         if (gsaChannel != null && gsaChannel.IsAvailable)
                         {
-                            object gsa = gsaChannel.CurrentValue;
-                            int gsaValue = Convert.ToInt32(gsa);
+                            int gsaValue = Convert.ToInt32(gsaChannel.CurrentValue);
                             switch (gsaValue)
                             {
                                 case 1:

@@ -38,7 +38,7 @@ namespace Torrimex.Obdatra.ChannelManager.Channel
                 double val;
                 if (double.TryParse(args.UDPStateVariableValue, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out val))
                 {
-                    long ticks = (Convert.ToInt64(val) *10000000) + Conversion.UTCTimeDatum.Ticks;                    
+                    long ticks = (Convert.ToInt64(val) * TimeSpan.TicksPerSecond) + Conversion.UTCTimeDatum.Ticks;                    
                     if(ticks > TICKSCEILING)
                     {
                         return;

@@ -141,8 +141,7 @@ namespace Torrimex.Obdatra.ChannelManager.DCS
             {
                 while ((line = input.ReadLine()) != null)
                 {
-                    int lth = line.Length;
-                    if (lth == 0)
+                    if (line.Length == 0)
                         break;
                     int i = line.IndexOf(':', 0);
                     if (i > 0)

@@ -73,7 +73,7 @@ namespace Torrimex.Obdatra.ChannelManager.DCS
                 {
                     int Length = _Subscriptions.Count;
                     ClientSubscription[] Clients = new ClientSubscription[Length];
-                    _Subscriptions.Values.CopyTo((System.Array)Clients, 0);
+                    _Subscriptions.Values.CopyTo(Clients, 0);
                     return Clients;
                 }
             }

@@ -16,7 +16,7 @@ namespace Torrimex.Obdatra.Common.UnitConversion
 
         public static Speed Knots(double knots)
         {
-            return new Speed(knots * 1852.0 / 3600.0);
+            return new Speed(knots * Distance.MetersPerNauticalMile / 3600.0);
         }
 
         public double InMetersPerSecond { get { return _MetersPerSecond; } }

@@ -206,9 +206,8 @@ namespace Torrimex.Obdatra.ChannelManager.Channel.ArithmeticCalculation
 
             if (Constants != null)
             {
-                foreach (double currentConstant in Constants)
+                foreach (double constant in Constants)
                 {
-                    double constant = (double)currentConstant;
                     if (!InitialValueSet)
                     {
                         Accumulator = constant;
@@ -260,9 +259,8 @@ namespace Torrimex.Obdatra.ChannelManager.Channel.ArithmeticCalculation
 
             if (Constants != null)
             {
-                foreach (double currentConstant in Constants)
+                foreach (double constant in Constants)
                 {
-                    double constant = (double)currentConstant;
                     if (!InitialValueSet)
                     {
                         Accumulator = constant;
@@ -314,9 +312,8 @@ namespace Torrimex.Obdatra.ChannelManager.Channel.ArithmeticCalculation
 
             if (Constants != null)
             {
-                foreach (double currentConstant in Constants)
+                foreach (double constant in Constants)
                 {
-                    double constant = (double)currentConstant;
                     if (!InitialValueSet)
                     {
                         Accumulator = constant;
@@ -368,9 +365,8 @@ namespace Torrimex.Obdatra.ChannelManager.Channel.ArithmeticCalculation
 
             if (Constants != null)
             {
-                foreach (double currentConstant in Constants)
+                foreach (double constant in Constants)
                 {
-                    double constant = (double)currentConstant;
                     if (!InitialValueSet)
                     {
                         Accumulator = constant;
