@@ -371,8 +371,8 @@ namespace Torrimex.Obdatra.ChannelManager
                     string nameToSearch = channel.ChannelID;
                     while (true)
                     {
-                        string row = string.Format("UserChannelID = '{0}'", nameToSearch.Replace("'", "''"));
-                        ChannelFailoverConfig.UserToSystemChannelMapRow[] srcChans = (ChannelFailoverConfig.UserToSystemChannelMapRow[])(_ChannelFailoverConfig.UserToSystemChannelMap.Select(row));
+                        string filter = string.Format("UserChannelID = '{0}'", nameToSearch.Replace("'", "''"));
+                        ChannelFailoverConfig.UserToSystemChannelMapRow[] srcChans = (ChannelFailoverConfig.UserToSystemChannelMapRow[])(_ChannelFailoverConfig.UserToSystemChannelMap.Select(filter));
                         nameToSearch = srcChans[0].SystemChannelID;
                     
                         //now known to be a syst chan

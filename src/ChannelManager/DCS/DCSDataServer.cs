@@ -24,18 +24,18 @@ namespace Torrimex.Obdatra.ChannelManager.DCS
 		/// <summary>
 		/// Quick reference of the channels within the system
 		/// </summary>
-		private ChannelBase[] _SystemChannelArray = null;
+		private ChannelBase[] _UserChannelArray = null;
 
-		private ChannelBase[] SystemChannelArray
+		private ChannelBase[] UserChannelArray
 		{
 			get
 			{
-				if (_SystemChannelArray == null)
+				if (_UserChannelArray == null)
 				{
-					_SystemChannelArray = new ChannelBase[this._UserChannels.Count];
-					this._UserChannels.CopyTo(_SystemChannelArray, 0);
+					_UserChannelArray = new ChannelBase[this._UserChannels.Count];
+					this._UserChannels.CopyTo(_UserChannelArray, 0);
 				}
-				return _SystemChannelArray;
+				return _UserChannelArray;
 			}
 		}
 
