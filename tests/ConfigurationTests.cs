@@ -1,6 +1,9 @@
+using System;
+using System.Collections;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Linq;
+using System.Runtime.CompilerServices;
 using System.Text.RegularExpressions;
 using Torrimex.Obdatra.ChannelManager.Channel;
 using Torrimex.Obdatra.ClientChannels;
@@ -61,6 +64,11 @@ namespace Torrimex.Obdatra.ChannelManager.Tests
 
             Assert.Equal(new[] { ListChangedType.ItemAdded, ListChangedType.ItemDeleted, ListChangedType.ItemAdded }, changes);
             Assert.Null(channels["First"]);
+            for (int i = 0; i < 20; i++)
+            {
+                channels.Add(new ConstantChannel("Test." + i, "Test " + i, "Scalar"));
+            }
+            Assert.Equal(Enumerable.Range(0, channels.Count).Select(i => ((IList)channels)[i]), channels.Cast<object>());
         }
 
         [Fact]
@@ -80,6 +88,7 @@ namespace Torrimex.Obdatra.ChannelManager.Tests
 
             Manager.SetChannelConfig(Command.UserChannels_Magnetic);
             Assert.Equal("Nav.Dest.Bearing+Mag", Manager.GetFacadeChannel("Nav.Dest.Bearing").ChannelID);
+            Assert.Equal("Nav.Dest.WP.Bearing+Mag", Manager.GetFacadeChannel("Nav.Dest.WP.Bearing").ChannelID); // no source online
             Assert.Equal(96.5, Value("Nav.Dest.Bearing"));
 
             Manager.SetChannelConfig(Command.UserChannels_True);
@@ -96,6 +105,24 @@ namespace Torrimex.Obdatra.ChannelManager.Tests
             Manager.SetChannelConfig(Command.UserChannels_VariationSourceManual);
             Assert.Equal("Mag.Variation+Manual", Manager.GetFacadeChannel("Mag.Variation").ChannelID);
             Assert.Equal(3.5, Value("Mag.Variation"));
+        }
+
+        [Fact]
+        public void DisposedMagneticVariationIsReleased()
+        {
+            WeakReference facade = NewDisposedMagneticVariation();
+            GC.Collect();
+            GC.WaitForPendingFinalizers();
+            GC.Collect();
+            Assert.False(facade.IsAlive);
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private static WeakReference NewDisposedMagneticVariation()
+        {
+            MagVarChannelFacade facade = new MagVarChannelFacade(new IChannel[] { new ConstantChannel("Test.Variation", "Variation", "Bearing") }, null);
+            facade.Dispose();
+            return new WeakReference(facade);
         }
     }
 }

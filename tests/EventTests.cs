@@ -46,6 +46,30 @@ namespace Torrimex.Obdatra.ChannelManager.Tests
         }
 
         [Fact]
+        public void RemovingAHandlerThatWasNeverAddedKeepsTheChannelPublishing()
+        {
+            Observer observer = new Observer();
+            EventMediatorFacade.Subscribe(observer);
+            Guid guid = Guid.NewGuid();
+            IChannel channel = Manager.GetUserChannelByID("Vessel.Altitude");
+            EventHandler added = (sender, e) => { };
+            try
+            {
+                Manager.AttachChannelObserver("Vessel.Altitude", guid);
+                channel.CurrentValueChanged += added;
+                channel.CurrentValueChanged -= (sender, e) => { };
+                channel.CurrentValueChanged -= added; // the channel container still listens
+                SetSimVar(SimNetVariables.varAltitude, 12);
+                Assert.Equal(12.0, observer.Last("Vessel.Altitude").CurrentValue);
+            }
+            finally
+            {
+                Manager.DetachChannelObserver("Vessel.Altitude", guid);
+                EventMediatorFacade.Unsubscribe(observer);
+            }
+        }
+
+        [Fact]
         public void HeadingEventSetsTheBearingMarks()
         {
             Manager.HandleCalculatedChannelUpdate("Nav.Dest.Bearing+True", 100.0);

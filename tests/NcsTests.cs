@@ -16,7 +16,7 @@ namespace Torrimex.Obdatra.ChannelManager.Tests
         private static readonly IPEndPoint NcsServer = new IPEndPoint(IPAddress.Parse("127.0.0.2"), 4111);
 
         private const string Subscribe = "POST * NCS/1.1\nAction: Subscribe\nACP: 7\nUpdateRate: 1000\n\n" +
-            "<Channels><Name>Depth+Transducer</Name><Name>No.Such</Name></Channels>";
+            "<Channels><Name>Depth+Transducer</Name><Name>Nav.Waypoint.Prev.Name</Name><Name>No.Such</Name></Channels>";
 
         private const string BadRequest = "POST * NCS/1.1\nAction: Nonsense\n\n";
 
@@ -26,6 +26,7 @@ namespace Torrimex.Obdatra.ChannelManager.Tests
             SendStateData(SounderDataPort, () => !Manager.GetSystemChannelByID("Depth+Transducer-Sounder").IsAvailable, "DepthBelowTransducer=");
             SendStateData(StateDataPort, () => !Manager.GetSystemChannelByID("Depth+Transducer-NMEA0183").IsAvailable, "DepthBelowTransducer=");
             SetSimVar(SimNetVariables.varDepth, 7.25);
+            Manager.HandleCalculatedChannelUpdate("Nav.Waypoint.Prev.Name", "Fish & <Chips>");
             using (UdpClient client = NewClient(NcsServer))
             {
                 string reply = Request(client, NcsServer, Subscribe);
@@ -37,6 +38,7 @@ namespace Torrimex.Obdatra.ChannelManager.Tests
                 string data = Receive(client);
                 Assert.Contains("Action: Data", data);
                 Assert.Contains("<Channel>\n<Name>Depth+Transducer</Name>\n<Type>double</Type>\n<Units>m</Units>\n<Value>7.25</Value>\n</Channel>", data);
+                Assert.Contains("<Value>Fish &amp; &lt;Chips&gt;</Value>", data);
 
                 Assert.Contains("Action: UpdateSubscription\n", Request(client, NcsServer, "POST * NCS/1.1\nAction: UpdateSubscription\nACP: 8\n\n"));
                 Assert.Contains("Action: Data", Receive(client));
@@ -53,11 +55,13 @@ namespace Torrimex.Obdatra.ChannelManager.Tests
         }
 
         [Fact]
-        public void UnknownActionIsABadRequest()
+        public void UnknownActionOrIncompleteSubscriptionIsABadRequest()
         {
             using (UdpClient client = NewClient(NcsServer))
             {
                 Assert.StartsWith("NCS/1.1 400 Bad Request\n", Request(client, NcsServer, BadRequest));
+                Assert.StartsWith("NCS/1.1 400 Bad Request\n", Request(client, NcsServer, Subscribe.Replace("UpdateRate: 1000\n", "")));
+                Assert.StartsWith("NCS/1.1 400 Bad Request\n", Request(client, NcsServer, Subscribe + "</Channels>"));
             }
         }
 
@@ -87,6 +91,10 @@ namespace Torrimex.Obdatra.ChannelManager.Tests
             using (UdpClient client = NewClient(endPoint))
             {
                 Request(client, endPoint, Subscribe);
+                WaitFor(() => server.Subscriptions.Length == 1); // registered after the reply
+                ClientSubscription subscribed = server.Subscriptions[0];
+                server.AddSubscription(new ClientSubscription(subscribed.RemoteEndPoint));
+                Assert.Same(subscribed, Assert.Single(server.Subscriptions));
 
                 server.Shutdown();
 

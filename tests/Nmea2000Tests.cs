@@ -30,6 +30,7 @@ namespace Torrimex.Obdatra.ChannelManager.Tests
             SimNetVariables.varSatellites.Value = new object[] { 4, 9, 17 };
             SimNetVariables.varUtcTime.Valid = true; // validity events rebuild the combined values too
             SimNetVariables.varLong.Valid = true;
+            Assert.Same(SimNetVariables.varDepth, Nmea2000InputChannel.GetSimVarNum(5, false)); // a live channel's variable
 
             Assert.Equal(8.5, Value("Depth+Transducer-NMEA2000"));
             Assert.Equal(Speed.Knots(10).InMetersPerSecond, Value("Vessel.Speed.Ground-NMEA2000"));

@@ -38,6 +38,7 @@ namespace Torrimex.Obdatra.ChannelManager.Tests
             SetSimVar(SimNetVariables.varLat, 51.5);
             SetSimVar(SimNetVariables.varLong, -1.25);
             Assert.Equal("12.3\nm", Text("Depth+Transducer-NMEA2000"));
+            Assert.Equal("12.340", string.Format(CultureInfo.InvariantCulture, "{0:F3}", Manager.GetUserChannelByID("Depth+Transducer-NMEA2000")));
             Assert.Equal("10.0\nkn", Text("Vessel.Speed.Ground-NMEA2000"));
             Assert.Equal("51°30.000'N\n001°15.000'W", Text("Vessel.Pos-NMEA2000"));
 
@@ -98,6 +99,7 @@ namespace Torrimex.Obdatra.ChannelManager.Tests
             Assert.Equal("21.5\n°C", format.Format("ns.Temperature", 21.5, invariant));
             Assert.Equal("045\n°T", format.Format("ns.Bearing", 45.0, invariant));
             Assert.Equal("00°30.000'S", format.Format("ns.Latitude", -0.5, invariant));
+            Assert.Equal("52°00.000'N", format.Format("ns.Latitude", 51.9999999, invariant));
             Assert.Equal("12:30:05", format.Format("ns.UTC", new DateTime(2026, 1, 1, 12, 30, 5), invariant));
             Assert.Equal("Geneva", format.Format("ns.String", "Geneva", invariant));
             Assert.Null(format.GetUnitInfo("NoSuchType"));

@@ -31,9 +31,16 @@ namespace Torrimex.Obdatra.ChannelManager.Tests
         }
 
         [Fact]
-        public void SatelliteReportedInvalidLeavesThePublishedList()
+        public void SatelliteRecordsAreReadWholeAndInvalidOnesLeaveThePublishedList()
         {
             UDPStateDataEventHandler satellites = Handler("GPS.Satellites-NMEA0183");
+            satellites(this, new UDPStateVariableData("Satellite", "id:8,used:1,elev:30,azimuth:120,snr:40,id:9,snr:20", UDPStateVariableState.VALID));
+            SatelliteInfo[] published = (SatelliteInfo[])Manager.GetSystemChannelByID("GPS.Satellites-NMEA0183").CurrentValue;
+            Assert.Contains(new SatelliteInfo(8, 40, "In Use", 120, 30, true), published);
+            Assert.Contains(new SatelliteInfo(9, 20, "Spare", -1, -1, true), published);
+            satellites(this, new UDPStateVariableData("Satellite", "id:8", UDPStateVariableState.INVALID));
+            satellites(this, new UDPStateVariableData("Satellite", "id:9", UDPStateVariableState.INVALID));
+
             satellites(this, new UDPStateVariableData("Satellite", "id:6", UDPStateVariableState.VALID));
             satellites(this, new UDPStateVariableData("Satellite", "id:7", UDPStateVariableState.VALID));
             satellites(this, new UDPStateVariableData("Satellite", "id:6", UDPStateVariableState.INVALID));
@@ -63,6 +70,17 @@ namespace Torrimex.Obdatra.ChannelManager.Tests
             {
                 CultureInfo.CurrentCulture = culture;
             }
+        }
+
+        [Fact]
+        public void UtcSecondsBeyondTheCalendarAreIgnored()
+        {
+            UDPStateDataEventHandler utc = Handler("Nav.UTC-NMEA0183");
+            utc(this, new UDPStateVariableData("UTC", "86400", UDPStateVariableState.VALID));
+            utc(this, new UDPStateVariableData("UTC", "300000000000", UDPStateVariableState.VALID));
+            utc(this, new UDPStateVariableData("UTC", "-300000000000", UDPStateVariableState.VALID));
+
+            Assert.Equal(new DateTime(1970, 1, 2, 0, 0, 0, DateTimeKind.Utc), Manager.GetSystemChannelByID("Nav.UTC-NMEA0183").CurrentValue);
         }
 
         [Fact]

@@ -21,12 +21,13 @@ namespace Torrimex.Obdatra.ChannelManager
             get
             {
 
-                int ColonIndex = base.TextValue.IndexOf(NumberNameSeparator);
+                string text = base.TextValue;
+                int ColonIndex = text.IndexOf(NumberNameSeparator);
                 if (ColonIndex != -1)
                 {
-                    return base.TextValue.Substring(ColonIndex + NumberNameSeparator.Length);
+                    return text.Substring(ColonIndex + NumberNameSeparator.Length);
                 }
-                return base.TextValue;
+                return text;
             }
         }
 

@@ -39,7 +39,15 @@ namespace Torrimex.Obdatra.UDPChannelDataListener
                 if (_Thread == null)
                 {
                     Socket socket = new Socket(AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.Udp);
-                    socket.Bind(new IPEndPoint(IPAddress.Any, _Port));
+                    try
+                    {
+                        socket.Bind(new IPEndPoint(IPAddress.Any, _Port));
+                    }
+                    catch
+                    {
+                        socket.Close();
+                        throw;
+                    }
                     _Thread = new Thread(() => Listen(socket));
                     _Thread.Name = "UDP state data " + _Port;
                     _Thread.IsBackground = true;

@@ -40,12 +40,17 @@ namespace Torrimex.Obdatra.SimNetInterface
         public static readonly SimVarNum varTransmissionStatus = new SimVarNum("TransmissionStatus");
         public static readonly SimVarSatellites varSatellites = new SimVarSatellites();
 
-        public static readonly SimVarNum[] TestSimVarNums =
+        public static readonly SimVarNum[] SimVarNums =
         {
             varWindDir, varWcv, varBpw, varAltitude, varMeasRate, varDepth, varSpeedWat, varLat, varLong, varCog, varSog, varSeaTemp,
             varMagVar, varHeading, varUtcTime, varUtcDate, varTruWindSpeed, varAppWindSpeed, varAppWindAng, varTruWindAng, varTripLog,
             varGeoidalSeparation, varNumSatellites, varGnssFixQuality, varHDOP, varGnssSystemType, varTransmissionStatus
         };
+
+        /// <summary>
+        /// Variables of the same names that no bus feeds, for test channels
+        /// </summary>
+        public static readonly SimVarNum[] TestSimVarNums = System.Array.ConvertAll(SimVarNums, variable => new SimVarNum(variable.Name));
 
         private static string ChannelID(string family, string quantity, byte instance, bool system)
         {

@@ -63,7 +63,7 @@ namespace Torrimex.Obdatra.ChannelManager.Channel
         /// <returns></returns>
         public IEnumerator GetEnumerator()
         {
-            return _Channels.Values.GetEnumerator();
+            return _ChannelsList.GetEnumerator();
         }
 
 

@@ -302,10 +302,11 @@ namespace Torrimex.Obdatra.ChannelManager.Channel
                 bool removed = false;
                 lock (this._ChangeEventLock)
                 {
-                    if (this.myChangeEvents != null && this.myChangeEvents[key] != null)
+                    Delegate handlers = this.myChangeEvents == null ? null : this.myChangeEvents[key];
+                    if (handlers != null)
                     {
                         this.myChangeEvents.RemoveHandler(key, value);
-                        removed = true;
+                        removed = this.myChangeEvents[key] != handlers;
                     }
                 }
 
@@ -345,7 +346,7 @@ namespace Torrimex.Obdatra.ChannelManager.Channel
                 return NullText;
             }
 
-            return NauticalFormatProvider.Instance.Format(DefaultFormatString, this.CurrentValue, LT.NumberFmt);
+            return NauticalFormatProvider.Instance.Format(format ?? DefaultFormatString, this.CurrentValue, formatProvider ?? LT.NumberFmt);
         }
 
         public string ToDebugInfo()

@@ -426,10 +426,11 @@ namespace Torrimex.Obdatra.ChannelManager.Channel
 			else
 			{
 				// Only remove the event that was there
-				if( myChangeEvents[key] != null )
+				Delegate handlers = myChangeEvents[key];
+				if( handlers != null )
 				{
 					myChangeEvents.RemoveHandler(key,value);
-					if ( Interlocked.Decrement(ref this._EventCount) == 0)
+					if ( myChangeEvents[key] != handlers && Interlocked.Decrement(ref this._EventCount) == 0)
 						this.OnUnHookDataSourceEvents();
 				}
 			}
@@ -568,7 +569,8 @@ namespace Torrimex.Obdatra.ChannelManager.Channel
 				}
 
 				// Provides a default channel if we don't find one online
-				fallbackIndex = 0;
+				if (fallbackIndex == -1)
+					fallbackIndex = i;
 			}
 
 			// If we haven't found an online channel then look for a default

@@ -27,20 +27,22 @@ namespace Torrimex.Obdatra.ChannelManager.Channel
         // time = 1000ms.
         private void _ChannelSelectorTimer_Elapsed(object sender, ElapsedEventArgs e)
         {
-            if (_ChannelSelectorTimer == null)
+            System.Timers.Timer timer = (System.Timers.Timer)sender;
+            lock (timer)
             {
-                return;
-            }
-            lock (_ChannelSelectorTimer)
-            {
+                // stopped and disposed while this tick waited
+                if (_ChannelSelectorTimer == null)
+                {
+                    return;
+                }
                 object value;
                 bool state;
-                _ChannelSelectorTimer.Stop();
+                timer.Stop();
                 //find the current valid variable
                 FindCurrentChannelValue(out value, out state);
                 // trigger state change event, handle the event in ChannelFacade.
                 OnStateVariableChanged(value, state);
-                _ChannelSelectorTimer.Start();
+                timer.Start();
             }
         }
         /// <summary>
@@ -52,9 +54,13 @@ namespace Torrimex.Obdatra.ChannelManager.Channel
             {
                 return;
             }
-            _ChannelSelectorTimer.Elapsed -= new ElapsedEventHandler (_ChannelSelectorTimer_Elapsed);
-            _ChannelSelectorTimer.Stop();
-            _ChannelSelectorTimer = null;
+            lock (_ChannelSelectorTimer)
+            {
+                _ChannelSelectorTimer.Elapsed -= new ElapsedEventHandler (_ChannelSelectorTimer_Elapsed);
+                _ChannelSelectorTimer.Stop();
+                _ChannelSelectorTimer.Dispose();
+                _ChannelSelectorTimer = null;
+            }
         }
         private object _Lock = new object();
         #endregion

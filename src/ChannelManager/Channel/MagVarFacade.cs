@@ -45,6 +45,16 @@ namespace Torrimex.Obdatra.ChannelManager.Channel
 		}
 
 		/// <summary>
+		/// stops the timer with the facade
+		/// </summary>
+		protected override void Dispose(bool IsDisposing)
+		{
+			if (IsDisposing)
+				this._Timer.Dispose();
+			base.Dispose(IsDisposing);
+		}
+
+		/// <summary>
 		/// formats string appropriately for calculated mag var when no GPS available
 		/// </summary>
 		public override string TextValue

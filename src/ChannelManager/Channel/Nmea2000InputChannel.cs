@@ -15,7 +15,7 @@ namespace Torrimex.Obdatra.ChannelManager.Channel
         {
             if (testChannel == false)
             {
-                return SimNetVariables.TestSimVarNums[simNetVariableId];
+                return SimNetVariables.SimVarNums[simNetVariableId];
             }
             else
             {

@@ -46,14 +46,16 @@ namespace Torrimex.Obdatra.ChannelManager.Channel
 
             fields = value.Split(',');
 
-            foreach (string val in fields)
+            for (int field = 0; field < fields.Length; field++)
             {
+                string val = fields[field];
                 pair = val.Split(':');
                 for (int i = 0; i < pair.Length; i++)
                 {
                     if (i == 0 && pair[i].Contains("id"))
                     {
                         stringSatID = pair[i + 1];
+                        stringInUse = stringEle = stringAz = stringSnr = null;
                         break;
                     }
                     else if (i == 0 && pair[i].Contains("used"))
@@ -79,7 +81,9 @@ namespace Torrimex.Obdatra.ChannelManager.Channel
 
                 }
                 int satID;
-                if (int.TryParse(stringSatID,out satID))
+                // a satellite's record ends at the next satellite's id or at the end of the message
+                bool recordEnds = field == fields.Length - 1 || fields[field + 1].Split(':')[0].Contains("id");
+                if (recordEnds && int.TryParse(stringSatID,out satID))
                 {
                     int parsed;
                     int elevation=(int.TryParse(stringEle, out parsed)) ? parsed : -1;

@@ -9,7 +9,7 @@ namespace Torrimex.Obdatra.ChannelManager.Channel
 {
     internal class UDPUTCInputChannel : UDPInputChannel
     {
-        private const long TICKSCEILING = 4611686018427387904;
+        private static readonly long TICKSCEILING = DateTime.MaxValue.Ticks;
         private string _myStateVariableName = "UTC";
 
 
@@ -38,8 +38,8 @@ namespace Torrimex.Obdatra.ChannelManager.Channel
                 double val;
                 if (double.TryParse(args.UDPStateVariableValue, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out val))
                 {
-                    long ticks = (Convert.ToInt64(val) * TimeSpan.TicksPerSecond) + Conversion.UTCTimeDatum.Ticks;                    
-                    if(ticks > TICKSCEILING)
+                    double ticks = (val * TimeSpan.TicksPerSecond) + Conversion.UTCTimeDatum.Ticks;                    
+                    if(ticks > TICKSCEILING || ticks < DateTime.MinValue.Ticks)
                     {
                         return;
                     }

@@ -200,10 +200,12 @@ namespace Torrimex.Obdatra.ChannelManager.DCS
 
             if (action == "SUBSCRIBE")
             {
-                int updateRate = int.Parse(updateRateString,CultureInfo.InvariantCulture);
-                int asyncTokenRequested =  int.Parse(asynchronousChannelTokenString,CultureInfo.InvariantCulture);
+                int updateRate;
+                int asyncTokenRequested;
                 string[] channelIds;
-                if ( ParseChannelsRequestedXML(data,out channelIds) )
+                if ( int.TryParse(updateRateString, NumberStyles.Integer, CultureInfo.InvariantCulture, out updateRate)
+                    && int.TryParse(asynchronousChannelTokenString, NumberStyles.Integer, CultureInfo.InvariantCulture, out asyncTokenRequested)
+                    && ParseChannelsRequestedXML(data,out channelIds) )
                 {
                     string[] rejectedChannelNames;
                     CheckForRejectedChannels(channelIds, out rejectedChannelNames);
@@ -227,9 +229,9 @@ namespace Torrimex.Obdatra.ChannelManager.DCS
             }
             else if (action == "UPDATESUBSCRIPTION")
             {
-                if (client != null)
+                int asyncTokenRequested;
+                if (client != null && int.TryParse(asynchronousChannelTokenString, NumberStyles.Integer, CultureInfo.InvariantCulture, out asyncTokenRequested))
                 {
-                    int asyncTokenRequested =  int.Parse(asynchronousChannelTokenString,CultureInfo.InvariantCulture);
                     client.AsynchronousCompletionToken = asyncTokenRequested;
                     SendSubscriptionResponse(replySocket,client, false,null);
                     client.ResetExpiryTime();
@@ -302,6 +304,7 @@ namespace Torrimex.Obdatra.ChannelManager.DCS
             {
                 ExceptionManager.Publish(ex);
                 ChannelIDs = null;
+                FoundChannelList = false;
             }
             return FoundChannelList;
         }

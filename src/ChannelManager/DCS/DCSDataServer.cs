@@ -60,12 +60,12 @@ namespace Torrimex.Obdatra.ChannelManager.DCS
 			Socket socket = new Socket(AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.Udp);
 			SocketManager.Instance.RegisterSocket(socket);
 
-			socket.Bind(LocalEndPoint);
-			socket.Blocking = false;
-			_LocalEndPoint = socket.LocalEndPoint as IPEndPoint;
-
 			try
 			{
+				socket.Bind(LocalEndPoint);
+				socket.Blocking = false;
+				_LocalEndPoint = socket.LocalEndPoint as IPEndPoint;
+
 				while (_ParentController.KeepRunning)
 				{
 					try 
@@ -249,7 +249,7 @@ namespace Torrimex.Obdatra.ChannelManager.DCS
 								chanValue = chanValue.Replace(',',' ');								
 							}
 
-							file.WriteLine("<{0}>{1}</{0}>", "Value", chanValue);
+							file.WriteLine("<{0}>{1}</{0}>", "Value", System.Security.SecurityElement.Escape(chanValue));
 						}
 						else
 						{							

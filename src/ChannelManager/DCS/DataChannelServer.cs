@@ -37,7 +37,10 @@ namespace Torrimex.Obdatra.ChannelManager.DCS
         {
             lock(_Subscriptions.SyncRoot)
             {
-                _Subscriptions.Add(client.ClientID, client);
+                if (!_Subscriptions.Contains(client.ClientID))
+                {
+                    _Subscriptions.Add(client.ClientID, client);
+                }
             }
 
             if(!_DataServer.IsRunning)

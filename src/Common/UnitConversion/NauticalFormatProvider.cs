@@ -179,7 +179,7 @@ namespace Torrimex.Obdatra.Common.UnitConversion
         /// </summary>
         private static string FormatDegreesMinutes(double value, string degreesFormat, string hemispheres, IFormatProvider numberFormat)
         {
-            double absolute = Math.Abs(value);
+            double absolute = Math.Round(Math.Abs(value) * 60, 3) / 60; // minutes as shown, so 59.9999' carries into the degrees
             double degrees = Math.Floor(absolute);
             string text = degrees.ToString(degreesFormat, numberFormat) + "°" + ((absolute - degrees) * 60).ToString("00.000", numberFormat) + "'";
             return text + hemispheres[value < 0 ? 1 : 0];
